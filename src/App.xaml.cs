@@ -1,0 +1,8 @@
+namespace LogStormStudio
+{
+    using System.Windows;
+
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,249 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Windows;
+using LogStormStudio.Ctrl.Configuration;
+using LogStormStudio.Wnd.Main;
+
+namespace LogStormStudio.Ctrl.PrjFile
+{
+    /// <summary>
+    /// Reads the logging section of a project file into configStore.logging.
+    /// </summary>
+    class ReadLogging
+	{
+		MainWnd mainWnd;
+		ConfigStore configStore;
+
+        /// <summary>
+        /// Stops at end of file, at the first non-zero result, or after reading the next section
+        /// header. That header line has already been consumed and remains in ReadSupport.line.
+        /// </summary>
+        public int Read(StreamReader file, ref bool LoadResFile)
+        {
+            int MyRes = 0;
+			mainWnd = (MainWnd)Application.Current.MainWindow;
+			configStore = mainWnd.configStore;
+
+            bool NextSection = false;
+            while ((file.EndOfStream == false) && (NextSection == false)&& (MyRes==0))
+            {
+				ReadSupport.ReadLine(file, true);
+
+                if ((ReadSupport.IsEmpty(ReadSupport.line) == false) &&
+                    (ReadSupport.IsComment(ReadSupport.line) == false) &&
+                    (ReadSupport.IsSection(ReadSupport.line) == false) &&(MyRes==0))
+                {
+                    MyRes = DecodeFields();
+                }
+
+                NextSection = ReadSupport.IsSection(ReadSupport.line);
+            }
+            return MyRes;
+        }
+
+        /// <summary>
+        /// Unknown field names fall through and return 0, so they do not abort loading.
+        /// </summary>
+        private int DecodeFields()
+        {
+            int MyRes = 0;
+            switch (ReadSupport.field)
+            {
+				case "PrjFileVer":
+					MyRes = RdPrjFileVer();
+                    break;
+                case "LoggingType":
+                    MyRes = RdLoggingType();
+                    break;
+                case "NrOfTriggers":
+                    MyRes = RdNrOfTriggers();
+                    break;
+                case "Duration":
+                    MyRes = RdDuration();
+                    break;
+                case "ClockSource":
+                    MyRes = RdClockSource();
+                    break;
+                case "ClockDivision":
+                    MyRes = RdClockDivision();
+                    break;
+                case "SplitSize":
+                    MyRes = RdSplitSize();
+                    break;
+            }
+            return MyRes;
+        }
+
+		private int RdPrjFileVer()
+		{
+			// A field with no value is skipped and the existing setting kept. The same rule
+			// applies to every reader below.
+			if(ReadSupport.values.Count < 1)
+			{
+                return 0;
+			}
+			
+			uint IntPart = 0;
+			uint DecPart = 0;
+			string str1 = ReadSupport.values[0].Data;
+			
+			// Integer part goes to the upper 16 bits, decimal part to the lower 16. Example: parts
+			// 2 and 5 give 0x00020005.
+			IntPart = ReadSupport.GetIntPartFromFloat(str1);
+			IntPart <<= 16;
+			IntPart &= 0xffff0000;
+
+			DecPart = ReadSupport.GetDecPartFromFloat(str1);
+			DecPart &= 0xffff;
+
+			configStore.logging.PrjFileVersion = IntPart | DecPart;
+			
+			return 0;
+		}
+
+        private int RdLoggingType()
+        {
+		    if(ReadSupport.values.Count < 1)
+			{
+                return 0;
+			}
+			switch(ReadSupport.values[0].Data)
+			{
+				case "Duration":
+		            // "Duration" enables logging. Any unrecognised text disables it.
+		            configStore.logging.LoggingType = (uint)Logging.LOGGING_IS_ENABLED;
+					break;
+				case "Stopped":
+					configStore.logging.LoggingType = (uint)Logging.LOGGING_STOPPED;
+					break;
+				default:
+					configStore.logging.LoggingType = (uint)Logging.LOGGING_DISABLED;
+                    break;
+			}
+            return 0;
+        }
+
+        private int RdNrOfTriggers()
+        {
+		    if(ReadSupport.values.Count < 1)
+			{
+                return 0;
+			}
+            // Invariant culture, so files read the same in any locale. Non-numeric, negative or
+            // too-large values throw from uint.Parse; that is not caught here.
+            configStore.logging.NrOfTriggers = uint.Parse(ReadSupport.values[0].Data, CultureInfo.InvariantCulture);
+
+		    // A missing unit keeps the previous unit. An unrecognised unit becomes NONE.
+		    if(ReadSupport.values.Count < 2)
+			{
+                return 0;
+			}
+			switch(ReadSupport.values[1].Data)
+			{
+				case "Kt":
+		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_K;
+					break;
+				case "Mt":
+		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_M;
+					break;
+				case "Gt":
+		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_G;
+					break;
+				default:
+		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_NONE;
+                    break;
+			}
+            return 0;
+        }
+
+        private int RdDuration()
+        {
+   		    if(ReadSupport.values.Count < 1)
+			{
+                return 0;
+			}
+		    configStore.logging.Duration = uint.Parse(ReadSupport.values[0].Data, CultureInfo.InvariantCulture);
+
+		    if(ReadSupport.values.Count < 2)
+			{
+                return 0;
+			}
+			switch(ReadSupport.values[1].Data)
+			{
+				case "m":
+		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_M;
+					break;
+				case "h":
+		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_H;
+					break;
+				case "d":
+		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_D;
+					break;
+				default:
+		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_NONE;
+                    break;
+			}
+            return 0;
+        }
+
+        private int RdClockSource()
+        {
+		    if(ReadSupport.values.Count < 1)
+			{
+                return 0;
+			}
+            switch(ReadSupport.values[0].Data)
+		    {
+		        case "External":
+			        configStore.logging.ClockSource = (uint)ClockSource.CONFIG_EXTERNAL_CLOCK;
+			        break;
+
+		        // Anything other than "External" selects the internal clock.
+		        default:
+			        configStore.logging.ClockSource = (uint)ClockSource.CONFIG_INTERNAL_CLOCK;
+			        break;
+		    }
+            return 0;
+        }
+
+        private int RdClockDivision()
+        {
+		    if(ReadSupport.values.Count < 1)
+			{
+                return 0;
+			}
+            configStore.logging.ClockDivision = uint.Parse(ReadSupport.values[0].Data, CultureInfo.InvariantCulture);
+            return 0;
+        }
+        
+        private int RdSplitSize()
+        {
+		    if(ReadSupport.values.Count < 1)
+			{
+                return 0;
+			}
+            configStore.logging.SplitSize = uint.Parse(ReadSupport.values[0].Data, CultureInfo.InvariantCulture);
+
+		    if(ReadSupport.values.Count < 2)
+			{
+                return 0;
+			}
+			switch(ReadSupport.values[1].Data)
+			{
+				case "Ks":
+		            configStore.logging.SplitSizeUnit = (uint)SplitSizeUnit.CONFIG_SPLIT_SIZE_UNIT_K;
+					break;
+				case "Gs":
+		            configStore.logging.SplitSizeUnit = (uint)SplitSizeUnit.CONFIG_SPLIT_SIZE_UNIT_G;
+					break;
+				default:
+		            // Unlike the other unit fields, unrecognised text, "Ms" included, defaults to
+		            // M rather than NONE.
+		            configStore.logging.SplitSizeUnit = (uint)SplitSizeUnit.CONFIG_SPLIT_SIZE_UNIT_M;
+                    break;
+			}
+            return 0;
+        }    
+    }
+}
