@@ -1,4 +1,3 @@
-using LogStormUsb;
 using System.Windows.Controls;
 
 namespace LogStormStudio

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows;
 using LogStormStudio.Uc;
-using LogStormStudio.Windows;
 
 namespace LogStormStudio.Decoders
 {

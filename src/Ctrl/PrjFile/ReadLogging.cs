@@ -112,13 +112,13 @@ namespace LogStormStudio.Ctrl.PrjFile
 			{
 				case "Duration":
 		            // "Duration" enables logging. Any unrecognised text disables it.
-		            configStore.logging.LoggingType = (uint)Logging.LOGGING_IS_ENABLED;
+		            configStore.logging.LoggingType = (uint)Logging.LOG_TYPE_FIXED_DURATION;
 					break;
 				case "Stopped":
-					configStore.logging.LoggingType = (uint)Logging.LOGGING_STOPPED;
+					configStore.logging.LoggingType = (uint)Logging.LOG_TYPE_TILL_STOPPED;
 					break;
 				default:
-					configStore.logging.LoggingType = (uint)Logging.LOGGING_DISABLED;
+					configStore.logging.LoggingType = (uint)Logging.LOG_TYPE_NR_OF_TRIGGERS;
                     break;
 			}
             return 0;
@@ -142,16 +142,16 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch(ReadSupport.values[1].Data)
 			{
 				case "Kt":
-		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_K;
+		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_KSAMPLES;
 					break;
 				case "Mt":
-		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_M;
+		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_MSAMPLES;
 					break;
 				case "Gt":
-		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_G;
+		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_GSAMPLES;
 					break;
 				default:
-		            configStore.logging.TriggersUnit = (uint)NrOfTriggersUnit.CONFIG_NR_OF_TRIGGERS_UNIT_NONE;
+		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_SAMPLES;
                     break;
 			}
             return 0;
@@ -172,16 +172,16 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch(ReadSupport.values[1].Data)
 			{
 				case "m":
-		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_M;
+		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_MINUTES;
 					break;
 				case "h":
-		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_H;
+		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_HOURS;
 					break;
 				case "d":
-		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_D;
+		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_DAYS;
 					break;
 				default:
-		            configStore.logging.DurationUnit = (uint)DurationUnit.CONFIG_DURATION_UNIT_NONE;
+		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_SECONDS;
                     break;
 			}
             return 0;
@@ -196,12 +196,12 @@ namespace LogStormStudio.Ctrl.PrjFile
             switch(ReadSupport.values[0].Data)
 		    {
 		        case "External":
-			        configStore.logging.ClockSource = (uint)ClockSource.CONFIG_EXTERNAL_CLOCK;
+			        configStore.logging.ClockSource = (uint)Logging.CLOCK_SOURCE_EXTERNAL;
 			        break;
 
 		        // Anything other than "External" selects the internal clock.
 		        default:
-			        configStore.logging.ClockSource = (uint)ClockSource.CONFIG_INTERNAL_CLOCK;
+			        configStore.logging.ClockSource = (uint)Logging.CLOCK_SOURCE_INTERNAL;
 			        break;
 		    }
             return 0;
@@ -232,15 +232,15 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch(ReadSupport.values[1].Data)
 			{
 				case "Ks":
-		            configStore.logging.SplitSizeUnit = (uint)SplitSizeUnit.CONFIG_SPLIT_SIZE_UNIT_K;
+		            configStore.logging.SplitSizeUnit = (uint)Logging.SPLIT_SIZE_UNIT_KSAMPLES;
 					break;
 				case "Gs":
-		            configStore.logging.SplitSizeUnit = (uint)SplitSizeUnit.CONFIG_SPLIT_SIZE_UNIT_G;
+		            configStore.logging.SplitSizeUnit = (uint)Logging.SPLIT_SIZE_UNIT_GSAMPLES;
 					break;
 				default:
 		            // Unlike the other unit fields, unrecognised text, "Ms" included, defaults to
 		            // M rather than NONE.
-		            configStore.logging.SplitSizeUnit = (uint)SplitSizeUnit.CONFIG_SPLIT_SIZE_UNIT_M;
+		            configStore.logging.SplitSizeUnit = (uint)Logging.SPLIT_SIZE_UNIT_MSAMPLES;
                     break;
 			}
             return 0;

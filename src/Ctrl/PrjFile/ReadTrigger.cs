@@ -1,3 +1,4 @@
+using static LogStormStudio.Ctrl.PrjFile.ReadSupport;
 namespace LogStormStudio.Ctrl.PrjFile
 {
 	/// <summary>

@@ -1,3 +1,4 @@
+using static LogStormStudio.Ctrl.PrjFile.ReadSupport;
 using System;
 
 namespace LogStormStudio.Ctrl.PrjFile 

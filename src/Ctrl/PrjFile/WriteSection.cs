@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using LogStormStudio.Ctrl.Configuration;
 using LogStormStudio.Ctrl.OutputFiles;
-using LogStormStudio.Wnd.Findings;
 
 namespace LogStormStudio.Ctrl.PrjFile
 {

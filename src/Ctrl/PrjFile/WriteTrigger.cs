@@ -9,10 +9,10 @@ namespace LogStormStudio.Ctrl.PrjFile
         {
             switch (mask)
             {
-                case (uint)Constants.BinaryOperator.AND:
+                case (uint)Configuration.TriggerPattern.MASK_AND:
                     return "AND";
 
-                case (uint)Constants.BinaryOperator.OR:
+                case (uint)Configuration.TriggerPattern.MASK_OR:
                     return "OR";
 
                 default:
@@ -32,27 +32,27 @@ namespace LogStormStudio.Ctrl.PrjFile
             {
                 switch (sensitivity[i])
                 {
-                    case (uint)Constants.Sensitivity.X:
+                    case (uint)Configuration.TriggerPattern.SENSITIVITY_DONT_CARE:
                         sensitivityString += "X";
                         break;
 
-                    case (uint)Constants.Sensitivity.R:
+                    case (uint)Configuration.TriggerPattern.SENSITIVITY_RISING:
                         sensitivityString += "R";
                         break;
 
-                    case (uint)Constants.Sensitivity.F:
+                    case (uint)Configuration.TriggerPattern.SENSITIVITY_FALLING:
                         sensitivityString += "F";
                         break;
 
-                    case (uint)Constants.Sensitivity.T:
+                    case (uint)Configuration.TriggerPattern.SENSITIVITY_TOGGLE:
                         sensitivityString += "T";
                         break;
 
-                    case (uint)Constants.Sensitivity.H:
+                    case (uint)Configuration.TriggerPattern.SENSITIVITY_HIGH:
                         sensitivityString += "H";
                         break;
 
-                    case (uint)Constants.Sensitivity.L:
+                    case (uint)Configuration.TriggerPattern.SENSITIVITY_LOW:
                         sensitivityString += "L";
                         break;
 

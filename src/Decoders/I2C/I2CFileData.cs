@@ -1,5 +1,3 @@
-using LogStormStudio.Wnd.Dialogs;
-using LogStormUsb;
 using System.Windows;
 using System.Windows.Threading;
 

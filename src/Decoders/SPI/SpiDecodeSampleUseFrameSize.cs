@@ -1,4 +1,3 @@
-using LogStormStudio.Trace;
 using LogStormStudio.Decoders.Wnd.SPI;
 
 namespace LogStormStudio.Decoders.SPI

@@ -92,11 +92,11 @@ namespace LogStormStudio.Decoders.Wnd
          newDecoderWnd.ShowDialog();
          if (newDecoderWnd.IsAdded())
          {
-            // This is NewDecoderWnd's own GetType returning a DecoderType, not object.GetType.
-            DecoderType decoderType = newDecoderWnd.GetType();
+            // This is NewDecoderWnd's own GetType returning the DefinedDecoderTypes index, not object.GetType.
+            DefinedDecoderTypes decoderType = (DefinedDecoderTypes)newDecoderWnd.GetType();
             switch( decoderType )
             {
-            case DecoderType.I2C:
+            case DefinedDecoderTypes.I2C:
                AddI2CDecoder(newDecoderWnd.GetName(), ref added );
                break;
 

@@ -1,7 +1,7 @@
 using LogStormStudio.Ctrl.Configuration;
 using System.Windows.Controls;
 using LogStormStudio.Ctrl.OutputFiles;
-using LogStormStudio.Wnd.Search.Find;
+using static LogStormStudio.Wnd.Search.Find;
 using System.Collections.Generic;
 using System;
 using System.Windows;
@@ -173,7 +173,7 @@ namespace LogStormStudio.Uc.Result
 
             switch (group.Format)
             {
-                case Group.FormatEnum.Binary:
+                case Group.FORMAT_BINARY:
                     try
                     {
                         string unsignedBin = "";
@@ -200,7 +200,7 @@ namespace LogStormStudio.Uc.Result
 
                     return "";
 
-                case Group.FormatEnum.Decimal:
+                case Group.FORMAT_INTEGER:
                     try
                     {
                         UInt32 valueAfterFilter = ValueToFiltered.FilterValue(Convert.ToUInt32(value), group.Probes);;
@@ -211,7 +211,7 @@ namespace LogStormStudio.Uc.Result
 
                     return "";
 
-                case Group.FormatEnum.Hexadecimal:
+                case Group.FORMAT_HEXADECIMAL:
                     try
                     {
                         string hexBuf = "";
@@ -248,7 +248,7 @@ namespace LogStormStudio.Uc.Result
 
             switch (group.Format)
             {
-                case Group.FormatEnum.Binary:
+                case Group.FORMAT_BINARY:
                     try
                     {
                         // The prefix is stripped only when digits follow it.
@@ -277,7 +277,7 @@ namespace LogStormStudio.Uc.Result
                     }
                     catch (System.Exception) { return ""; }
                     
-                case Group.FormatEnum.Decimal:
+                case Group.FORMAT_INTEGER:
                     try
                     {
                         if(value.Length >2 && value.Substring(0,2) == "0d")
@@ -291,7 +291,7 @@ namespace LogStormStudio.Uc.Result
                     }
                     catch (System.Exception) { return ""; }
 
-                case Group.FormatEnum.Hexadecimal:
+                case Group.FORMAT_HEXADECIMAL:
                     try
                     {
                         if(value.Length >2 && value.Substring(0,2) == "0x")

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using LogStormStudio.Ctrl.OutputFiles;
 using LogStormStudio.Wnd.Search;
-using LogStormStudio.Wnd.Search.Find;
+using static LogStormStudio.Wnd.Search.Find;
 
 namespace LogStormStudio.Uc.Result
 {

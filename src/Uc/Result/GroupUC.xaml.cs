@@ -241,11 +241,11 @@ namespace LogStormStudio.Uc.Result
             uint val = System.Convert.ToUInt32(((Sample)value).Value);
             switch (par.format)
             {
-                case (int)Group.Format.Binary:  
+                case Group.FORMAT_BINARY:  
                     return MakeBin(val, par.probes, true);
-                case (int)Group.Format.Hexadecimal:
+                case Group.FORMAT_HEXADECIMAL:
                     return MakeHex(val, par.probes, true);
-                case (int)Group.Format.Integer:
+                case Group.FORMAT_INTEGER:
                     return MakeInteger(val, par.probes);
             }
             return "";

@@ -3,8 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using LogStormStudio.Ctrl.OutputFiles;
-using LogStormStudio.Uc.Debug;
-using LogStormStudio.Wnd.Search.Find;
+using static LogStormStudio.Wnd.Search.Find;
 
 namespace LogStormStudio.Uc.Result
 {

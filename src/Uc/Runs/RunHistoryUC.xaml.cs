@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Diagnostics;
 using AvalonDock;
-using LogStormStudio.Windows;
 
 namespace LogStormStudio.Uc.Runs
 {

@@ -6,11 +6,7 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using LogStormStudio.Ctrl.Configuration;
 using LogStormStudio.Ctrl.OutputFiles;
-using LogStormStudio.Uc.Debug;
-using LogStormStudio.Uc.Decoders;
-using LogStormStudio.Uc.Search;
 using LogStormStudio.Uc.Result;
-using LogStormStudio.Uc.Findings;
 
 namespace LogStormStudio.Wnd.GTKWave
 {
@@ -99,7 +95,7 @@ namespace LogStormStudio.Wnd.GTKWave
             decoderCheckBox.Content = "-";
             if(mw.configStore.gtkWaveConfig.decoder != null)
             {
-                DecoderType type = mw.configStore.gtkWaveConfig.decoder.Type;
+                LogStormStudio.Decoders.Wnd.DefinedDecoderTypes type = (LogStormStudio.Decoders.Wnd.DefinedDecoderTypes)mw.configStore.gtkWaveConfig.decoder.Type;
                 decoderGroupBox.Visibility = Visibility.Visible;
                 decoderCheckBox.Content = mw.configStore.gtkWaveConfig.decoder.Name;
                 decoderCheckBox.IsChecked = true;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 
-using LogStormStudio.Ctrl.I2C;
 using System.Windows.Controls;
 
 namespace LogStormStudio.Wnd.I2C

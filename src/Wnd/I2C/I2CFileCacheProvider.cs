@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using LogStormStudio.Control;
 using LogStormStudio.Ctrl.OutputFiles;
 
 namespace LogStormStudio.Wnd.I2C

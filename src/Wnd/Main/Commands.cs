@@ -308,7 +308,7 @@ namespace LogStormStudio.Wnd.Main
 				ErrStr +=".";
 				MessageBox.Show(ErrStr, "Directory creation error...", MessageBoxButton.OK, MessageBoxImage.Error);
     		}
-   			catch (Exception ex)
+   			catch (System.Exception ex)
    			{
 				MyRes = false;
 				MessageBox.Show(ex.ToString(),"", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using LogStormStudio.Control;
 using LogStormStudio.Wnd.Main;
 
 namespace LogStormStudio.Wnd.Main

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using LogStormStudio;
 using LogStormStudio.Decoders.SPI;
-using LogStormStudio.Wnd.Utils.BindingList;
 
 
 

@@ -44,11 +44,11 @@ namespace LogStormStudio.Wnd.Search
                 MainWnd mw = (MainWnd)System.Windows.Application.Current.MainWindow;
                 switch (mw.configStore.groupList[columnNr].Format)
                 {
-                    case (int)Group.Format.Binary:
+                    case Group.FORMAT_BINARY:
                         return ValueToFiltered.MakeBin(value, mw.configStore.groupList[columnNr].Probes, false);
-                    case (int)Group.Format.Integer:
+                    case Group.FORMAT_INTEGER:
                         return ValueToFiltered.MakeInteger(value, mw.configStore.groupList[columnNr].Probes);
-                    case (int)Group.Format.Hexadecimal:
+                    case Group.FORMAT_HEXADECIMAL:
                     default:
                         return ValueToFiltered.MakeHex(value, mw.configStore.groupList[columnNr].Probes, false);
                 }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 
-using LogStormStudio.Control;
 using LogStormStudio.Wnd.Main;
 using LogStormStudio.Wnd.Search;
 

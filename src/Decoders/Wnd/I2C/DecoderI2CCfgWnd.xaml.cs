@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LogStormStudio.Windows;
 
 namespace LogStormStudio.Decoders.Wnd.I2C
 {

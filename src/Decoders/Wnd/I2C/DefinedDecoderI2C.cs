@@ -12,7 +12,7 @@ namespace LogStormStudio.Decoders.Wnd.I2C
 
         public DefinedDecoderI2C()
         {
-            this.Type = (int)Decoders.Type.I2C;
+            this.Type = (uint)DefinedDecoderTypes.I2C;
         }
 
         public UInt32 ProbeNrSCL
