@@ -103,9 +103,10 @@ namespace LogStormStudio
             // The static outputUC stays null until the window has loaded, so Output and MsgErr
             // must not be used before then.
             outputUC = OutputUC;
-            // mainCtrl and decoderWndMgmt are also assigned only here. ClearGui and Window_Closing
-            // dereference them, so they expect Loaded to have run first. The six panes are passed
-            // by ref as fields of this window.
+            // mainCtrl and decoderWndMgmt are also assigned only here. ClearGui dereferences them,
+            // so it expects Loaded to have run first; Window_Closing skips a null mainCtrl, as when
+            // a failed start closes the window from the MainCtrl constructor. The six panes are
+            // passed by ref as fields of this window.
             mainCtrl = new MainCtrl(ref SampleUC, ref RunUC, ref OverflowUC, ref GroupUC, ref SelectOutputFileUC, ref StatusUC);
             decoderWndMgmt = new DecoderWndMgmt();
             // ConfigTrigger receives the window's own ConfigStore field by ref, so both work on
@@ -121,7 +122,7 @@ namespace LogStormStudio
         
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            mainCtrl.Exit();
+            if (mainCtrl != null) mainCtrl.Exit();
         }
         public static OutputUC Output 
         {

@@ -133,6 +133,7 @@ namespace LogStormStudio.Ctrl
 
       cmdEnc = new CmdEnc( ref namedPipes);
       msgDisp = new MsgDisp(ref namedPipes);
+      crashDetection.Start(mw.Dispatcher, cmdEnc, msgDisp);
 
 
       findWnd = new Wnd.Search.Find(  );
@@ -534,6 +535,11 @@ namespace LogStormStudio.Ctrl
       {
         return ((LogStormStudio.Uc.Result.RunUC)obj).Find(property, value, findCfg);
       }
+
+      if (obj is LogStormStudio.Uc.Result.OverflowUC)
+      {
+        return ((LogStormStudio.Uc.Result.OverflowUC)obj).Find(property, value, findCfg);
+      }
        
       // groups
       if (obj is LogStormStudio.Uc.Result.GroupUC)
@@ -560,6 +566,11 @@ namespace LogStormStudio.Ctrl
       if (obj is LogStormStudio.Uc.Result.RunUC)
       {
         return ((LogStormStudio.Uc.Result.RunUC)obj).GoTo(lineNr);
+      }
+
+      if (obj is LogStormStudio.Uc.Result.OverflowUC)
+      {
+        return ((LogStormStudio.Uc.Result.OverflowUC)obj).GoTo(lineNr);
       }
 
       if (obj is LogStormStudio.Uc.Result.GroupUC)

@@ -36,7 +36,7 @@ namespace LogStormStudio.Wnd.About
 
         private void webSiteLink_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start(webSiteLink.NavigateUri.ToString());
+            Process.Start(new ProcessStartInfo(webSiteLink.NavigateUri.ToString()) { UseShellExecute = true });
         }
 
         private void supportLink_Click(object sender, RoutedEventArgs e)
@@ -44,7 +44,7 @@ namespace LogStormStudio.Wnd.About
             // NavigateUri holds a bare address, so mailto: is prefixed to let the shell open the
             // default mail client.
             string uriToLaunch = string.Format("mailto:{0}", supportLink.NavigateUri.ToString());
-            Process.Start(uriToLaunch);
+            Process.Start(new ProcessStartInfo(uriToLaunch) { UseShellExecute = true });
         }
     }
 }

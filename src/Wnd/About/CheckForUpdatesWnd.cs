@@ -195,7 +195,7 @@ namespace LogStormStudio.Wnd.About
 			// Process.Start.
 			if(uri != null && uri.IsAbsoluteUri && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
 			{
-				System.Diagnostics.Process.Start(uri.ToString());
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uri.ToString()) { UseShellExecute = true });
 			}
 		}
 

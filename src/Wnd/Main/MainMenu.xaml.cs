@@ -23,6 +23,9 @@ namespace LogStormStudio.Wnd.Main
         public MainMenu()
         {
             InitializeComponent();
+            // MainWnd takes this list as its RecentFilesList, so it is made before the MainWnd
+            // constructor reads it; its constructor loads Recent.ini.
+            recentProjectsSubMenu.ItemsSource = new RecentProjectsList();
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
@@ -48,7 +51,7 @@ namespace LogStormStudio.Wnd.Main
 
         public void OnlineHelp_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://help.logstorm.example/kb/article/AA-00629/0/Log-Storm-Studio-users-guide.html");
+            Process.Start(new ProcessStartInfo("http://help.logstorm.example/kb/article/AA-00629/0/Log-Storm-Studio-users-guide.html") { UseShellExecute = true });
         }
 
         public void About_Click(object sender, RoutedEventArgs e)

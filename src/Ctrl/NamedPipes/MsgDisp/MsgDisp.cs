@@ -18,6 +18,7 @@ namespace LogStormStudio.Ctrl.NamedPipes.MsgDisp
 		private const byte MSG_LOAD_PRJ_FILE = 7;
 		private const byte MSG_GET_STATE = 10;
 		private const byte MSG_EXT_STATE = 11;
+		private const byte MSG_WAIT_APP_MUTEX = 14;
 
 		private const byte APP_EXT_STATE = 128;
 
@@ -85,6 +86,10 @@ namespace LogStormStudio.Ctrl.NamedPipes.MsgDisp
 
 				case MSG_EXT_STATE:
 					this.msgExtStateHandler.Process(ref msg);
+					break;
+
+				case MSG_WAIT_APP_MUTEX:
+					this.msgWaitAppMutex.Process(ref msg);
 					break;
 
                 default:
@@ -155,10 +160,9 @@ namespace LogStormStudio.Ctrl.NamedPipes.MsgDisp
             bool msgThreadEnded = false;
             const int time2Wait = 3000;
 
-            // Waits up to 3 s, then aborts the thread. A false return means the thread had to be
-            // aborted.
-            if((msgThreadEnded = msgThread.Join(time2Wait)) == false)
-                this.msgThread.Abort();
+            // Waits up to 3 s. A false return means the thread did not end; it is a background
+            // thread, so it does not keep the process alive.
+            msgThreadEnded = msgThread.Join(time2Wait);
 
             return msgThreadEnded;
         }
