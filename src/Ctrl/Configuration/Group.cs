@@ -47,9 +47,8 @@ namespace LogStormStudio.Ctrl.Configuration
         {
             this.Name = "";
             this.ProbesStr = "";
-            // The default constructor leaves Probes null and sets binary format, not the
-            // hexadecimal field default.
-            this.Probes = null;
+            // The default constructor keeps the 20 cleared probes of the field initializer and
+            // sets binary format, not the hexadecimal field default.
             this.Format = Group.FORMAT_BINARY;
         }
 

@@ -233,9 +233,7 @@ namespace LogStormStudio.Ctrl.Configuration
             OutputDir = "-";
             ResultDir = "-";
             SplitSize = MIN_SPLIT_SIZE;
-            // This writes the field directly, so unlike the lines above it raises no SplitSizeUnit
-            // notification or modified flag.
-            splitSizeUnit = SPLIT_SIZE_UNIT_MSAMPLES;
+            SplitSizeUnit = SPLIT_SIZE_UNIT_MSAMPLES;
         }
 
         private void ProjectModified()

@@ -52,7 +52,7 @@ namespace LogStormStudio.Ctrl.Configuration
         {
             set
             {
-                // The array is stored as given; Reset clears whatever length it has.
+                // The array is stored as given; Reset replaces it with a new NR_OF_TRIGGERS one.
                 this.sensitivity = value;
                 NotifyPropertyChanged("Sensitivity");
                 ProjectModified();
@@ -64,13 +64,9 @@ namespace LogStormStudio.Ctrl.Configuration
         {
             Enable = false;
             Mask = 0;
-
-            for (int i = 0; i < Sensitivity.Length; i++)
-            {
-                // Writing elements bypasses the setter, so no Sensitivity notification fires. 0 is
-                // SENSITIVITY_DONT_CARE.
-                Sensitivity[i] = 0;
-            }
+            // A new array through the setter notifies the bound combos; its elements are 0,
+            // SENSITIVITY_DONT_CARE.
+            Sensitivity = new uint[NR_OF_TRIGGERS];
         }
 
         private void ProjectModified()

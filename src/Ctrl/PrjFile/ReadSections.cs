@@ -90,6 +90,10 @@ namespace LogStormStudio.Ctrl.PrjFile
                             readGTK.Read(file, ref LoadResFile);
                             break;
 
+                        case "DebugModes":
+                            readDebugMode.Read(file, ref LoadResFile);
+                            break;
+
                         // Clearing the line makes it stop counting as a section. The loop then
                         // reads and ignores lines until the next header it can act on.
                         default:

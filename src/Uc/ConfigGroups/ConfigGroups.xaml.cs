@@ -98,9 +98,9 @@ namespace LogStormStudio.Uc.ConfigGroups
             groupListTmp.Clear();
             for (int i = 0; i < groupList.Count; i++)
             {
-                // Each group is rebuilt from its fields rather than shared, so edits in the view
-                // do not reach the store until commit.
-                groupListTmp.Add(new Group(groupList[i].Name, groupList[i].ProbesStr, groupList[i].Probes, groupList[i].Format));
+                // Each group is rebuilt from its fields and a copy of its probes rather than
+                // shared, so edits in the view do not reach the store until commit.
+                groupListTmp.Add(new Group(groupList[i].Name, groupList[i].ProbesStr, (bool[])groupList[i].Probes.Clone(), groupList[i].Format));
             }
             // The editor keeps one blank row at the end as the place to type a new group.
             AddEmptyGroup();
