@@ -17,11 +17,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
     public class FileCacheOverflow : FileCacheBase<long, OverflowInfo>
     {
         public const int FILE_READ_SIZE = 64;
-        /// <summary>
-        /// The line count is the file length divided by 8, while LoadCache steps through records 10
-        /// bytes apart.
-        /// </summary>
-        private const int FILE_LINE_LENGTH = 8;
+        private const int FILE_LINE_LENGTH = 10;
 
         private string fileNameOverflow = "";
 

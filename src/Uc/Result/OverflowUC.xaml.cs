@@ -15,6 +15,8 @@ namespace LogStormStudio.Uc.Result {
         /// </summary>
         public OverflowUC() {
             InitializeComponent();
+            findInList = new FindInRunList(ref overflowListView);
+            goToLine = new GoToLine(ref overflowListView);
         }
 
         /// <summary>

@@ -131,15 +131,13 @@ namespace LogStormStudio.Uc.Runs
         }
 
         /// <summary>
-        /// Ascending bubble sort by creation time. The inner loop starts at Ctr, not 0, so this is
-        /// not a full bubble sort: an element can move left by at most one slot per outer pass, and
-        /// for some inputs the result is not fully sorted.
+        /// Ascending bubble sort by creation time, oldest first.
         /// </summary>
         void SortMySub(ref DirectoryInfo[] MySub)
         {
             DirectoryInfo Temp;
             for (int Ctr = 0; Ctr < MySub.Count() - 1; Ctr++)
-                for (int a = Ctr; a < MySub.Count() - 1; a++)
+                for (int a = 0; a < MySub.Count() - 1; a++)
                 {
                     if (MySub[a].CreationTime > MySub[a + 1].CreationTime)
                     {

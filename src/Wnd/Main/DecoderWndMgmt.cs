@@ -264,14 +264,14 @@ namespace LogStormStudio.Wnd.Main
                 {
                     if (i2cMainUC.historyItemTextBox.Text == oldName)
                     {
-                        i2cMainUC.historyItemTextBox.Text = newName;
+                        i2cMainUC.SetRunDirName(mw.configStore.logging.OutputDir + "\\" + newName);
                     }
                 }
                 else if (spiMainUC != null)
                 {
                     if (spiMainUC.historyItemTextBox.Text == oldName)
                     {
-                        spiMainUC.historyItemTextBox.Text = newName;
+                        spiMainUC.SetRunDirName(mw.configStore.logging.OutputDir + "\\" + newName);
                     }
                 }
             }
