@@ -160,6 +160,8 @@ namespace LogStormStudio.Decoders.I2C {
 
                             i2cTransferInfo.SetStop();
                             i2cTransferInfo.SetErrorCode(2);
+                            i2cTransferInfo.TransferDone();
+                            i2cDataInfo.TransferDone();
                             state       = State.Idle;
                         }
 

@@ -39,7 +39,7 @@ namespace LogStormStudio.Decoders.I2C
             csv.WriteLine("Nr,Addr,Addr Length,Access,Data Length,Data,Notes");
          }
 
-         if (err == 0)
+         if (err == 0 && GetNrLines(fileNameTransferInfo) > 0)
          {
             // For example, a 200-byte file gives 10 records, read as indexes 0 to 9. A count above
             // Int32.MaxValue makes the conversion throw.
@@ -122,11 +122,11 @@ namespace LogStormStudio.Decoders.I2C
          DataString += ("," + i2cTransfer.AccessType);
 
          // A 10-bit address takes a second byte on the bus, so for that length one byte is removed
-         // from Data Length and the data bytes start at index 1.
+         // from Data Length and the data bytes are indexes 1 to DataLength-1.
          DataString += ("," + ((long)i2cTransfer.DataLength - (i2cTransfer.AddrLength == 10 ? 1 : 0)) );
          DataString += ",";
 
-         for( int i=(i2cTransfer.AddrLength == 10 ? 1 : 0); i<((long)(i2cTransfer.DataLength) - (i2cTransfer.AddrLength == 10 ? 1 : 0)); i++ )
+         for( int i=(i2cTransfer.AddrLength == 10 ? 1 : 0); i<(long)i2cTransfer.DataLength; i++ )
          {
               // Each byte is followed by a space, including the last, and all bytes share one CSV
               // field.

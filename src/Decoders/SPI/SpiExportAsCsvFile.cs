@@ -67,10 +67,9 @@ namespace LogStormStudio.Decoders.SPI
                 csv.WriteLine(MakeHeaderString());
             }
 
-            if (rc == 0)
+            // Without transfers only the header is written.
+            if (rc == 0 && GetNrLines(fileNameTransferInfo) > 0)
             {
-                // A missing transfer file gives 0 entries, so the end index passed below becomes
-                // -1.
                 int nrLines = Convert.ToInt32(GetNrLines(fileNameTransferInfo));
 
                 // Setup
