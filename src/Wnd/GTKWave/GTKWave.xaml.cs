@@ -156,8 +156,8 @@ namespace LogStormStudio.Wnd.GTKWave
         }
 
         /// <summary>
-        /// Fields are shown when "display all" is unchecked. Hiding them copies min/max into the
-        /// text boxes so the range covers everything.
+        /// Fields are shown when "display all" is unchecked. Hiding them copies min/max into
+        /// FirstSample and LastSample so the range covers everything.
         /// </summary>
         private void UpdateSampleSelection(bool show)
         {
@@ -173,8 +173,8 @@ namespace LogStormStudio.Wnd.GTKWave
             maxLabel.Visibility = visible;
             if(!show)
             {
-                firstSampleTextBox.Text = minLabel.Content.ToString();
-                lastSampleTextBox.Text = maxLabel.Content.ToString();
+                FirstSample = Convert.ToUInt32(minLabel.Content);
+                LastSample = Convert.ToUInt32(maxLabel.Content);
             }
         }
         #endregion
@@ -330,6 +330,7 @@ namespace LogStormStudio.Wnd.GTKWave
                 mw.configStore.gtkWaveConfig.displayRawSamples = displayRawSamples.IsChecked == true ? true : false;
                 mw.configStore.gtkWaveConfig.displaySampleNumbers = displaySampleNumbers.IsChecked == true ? true : false;
                 mw.configStore.gtkWaveConfig.groupList = list;
+                if (decoderCheckBox.IsChecked != true) mw.configStore.gtkWaveConfig.decoder = null;
 
                 writeFiles.Go();
                 this.Close();
