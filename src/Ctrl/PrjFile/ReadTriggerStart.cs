@@ -9,40 +9,10 @@ namespace LogStormStudio.Ctrl.PrjFile
 	{
         public override int DecodeFields()
         {
-            bool MyEnable = false;
-            uint MyMask = 0;
-            uint[] MySensitivity = null;
-
-            int MyRes = 0;
-            switch (ReadSupport.field)
-            {
-                case "Enable":
-                    MyRes = RdEnable(ref MyEnable);
-                    if (MyRes != 0) break;
-                    configStore.trigger.triggerPatternStart.Enable = MyEnable;
-                    break;
-                case "TrigMask":
-                    MyRes = RdTrigMask(ref MyMask);
-                    if (MyRes != 0) break;
-                    configStore.trigger.triggerPatternStart.Mask = MyMask;
-                    break;
-                case "Sensitivity":
-                    MySensitivity = new uint[20];
-                    MyRes = RdSensitivity(ref MySensitivity);
-                    if (MyRes != 0) break;
-                    configStore.trigger.triggerPatternStart.Sensitivity = MySensitivity;
-                    break;
-            }
-            return MyRes;
+            return DecodePattern(configStore.trigger.triggerPatternStart);
         }
-    }
 
-	/// <summary>
-	/// Validation-trigger fields. Unlisted field names are ignored and return 0.
-	/// </summary>
-	class ReadTriggerValidation : ReadTrigger
-	{
-        public override int DecodeFields()
+        protected int DecodePattern(TriggerPattern pattern)
         {
             bool MyEnable = false;
             uint MyMask = 0;
@@ -54,21 +24,32 @@ namespace LogStormStudio.Ctrl.PrjFile
                 case "Enable":
                     MyRes = RdEnable(ref MyEnable);
                     if (MyRes != 0) break;
-                    configStore.trigger.triggerPatternValid.Enable = MyEnable;
+                    pattern.Enable = MyEnable;
                     break;
                 case "TrigMask":
                     MyRes = RdTrigMask(ref MyMask);
                     if (MyRes != 0) break;
-                    configStore.trigger.triggerPatternValid.Mask = MyMask;
+                    pattern.Mask = MyMask;
                     break;
                 case "Sensitivity":
                     MySensitivity = new uint[20];
                     MyRes = RdSensitivity(ref MySensitivity);
                     if (MyRes != 0) break;
-                    configStore.trigger.triggerPatternValid.Sensitivity = MySensitivity;
+                    pattern.Sensitivity = MySensitivity;
                     break;
             }
             return MyRes;
+        }
+    }
+
+	/// <summary>
+	/// Validation-trigger fields. Unlisted field names are ignored and return 0.
+	/// </summary>
+	class ReadTriggerValidation : ReadTriggerStart
+	{
+        public override int DecodeFields()
+        {
+            return DecodePattern(configStore.trigger.triggerPatternValid);
         }
     }
 }
