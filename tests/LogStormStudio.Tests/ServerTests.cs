@@ -211,12 +211,13 @@ namespace LogStormStudio.Tests
                 while (Take(link.states) != 0x103)
                 {
                 }
+                string datFile = link.RunFile(".dat", 1);
+                Assert.True(SpinWait.SpinUntil(() => new FileInfo(datFile).Length > 0, 10000));
 
                 link.Send(CMD_STOP, 0);
 
                 Assert.Equal(new List<uint> { 5, 0x100 }, link.StatesUntilIdle());
                 FileCacheSample samples = new FileCacheSample();
-                string datFile = link.RunFile(".dat", 1);
                 samples.SetFile(ref datFile);
                 Assert.True(samples.GetNrLines() > 0);
             }

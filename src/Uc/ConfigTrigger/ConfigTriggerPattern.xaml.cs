@@ -1,5 +1,7 @@
+using System;
 using System.Windows.Controls;
 using System.Windows;
+using System.Windows.Data;
 
 namespace LogStormStudio.Uc.ConfigTrigger
 {
@@ -21,6 +23,25 @@ namespace LogStormStudio.Uc.ConfigTrigger
         {
             MainWnd mainWnd = (MainWnd)(Application.Current.MainWindow);
             mainWnd.ProjectModified(true);
+        }
+    }
+
+    /// <summary>
+    /// Sensitivity[N] is an element of a uint[], reached through the IList indexer, whose type the
+    /// binding sees as object: without a converter the combo's int index is handed on unconverted
+    /// and the array refuses it, so the choice never reaches the store. This gives the element as
+    /// the index and the index back as a uint.
+    /// </summary>
+    public class SensitivityConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return System.Convert.ToInt32(value);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return System.Convert.ToUInt32(value);
         }
     }
 }

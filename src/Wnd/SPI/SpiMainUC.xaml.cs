@@ -227,10 +227,10 @@ namespace LogStormStudio.Wnd.SPI
 			// 
 			spiFileCache = new SpiFileCache();
 			spiFileCache.SetFiles(ref transferFile, ref dataFile, definedDecoder.SerialLines, definedDecoder.SlaveSelectEnable, definedDecoder.SlaveSelectLines);
+			// before the list gets items: selecting the first one redraws the data view
+			SpiDataView.SetSerialLines(definedDecoder.SerialLines);
 			//
 			spiDisplayControl = new SpiDisplayControl(ref SpiTransfersListView, ref spiFileCache);
-			//
-			SpiDataView.SetSerialLines(definedDecoder.SerialLines);
 			//
 			// make relationship between listview and data display
 			Binding databind1 = new Binding();
