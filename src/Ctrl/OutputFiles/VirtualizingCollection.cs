@@ -90,7 +90,8 @@ namespace LogStormStudio.Ctrl.OutputFiles
 
 		int IList.IndexOf(object value)
 		{
-			return IndexOf((T)value);
+			// WPF also asks for its own placeholder objects, which are not in the list.
+			return (value is T) ? IndexOf((T)value) : -1;
 		}
 
 		public bool Contains(T item)
@@ -100,7 +101,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
 
 		bool IList.Contains(object value)
 		{
-			return Contains((T)value);
+			return ((IList)this).IndexOf(value) != -1;
 		}
 
 		public IEnumerator<T> GetEnumerator()

@@ -26,7 +26,8 @@ namespace LogStormStudio.Wnd.I2C
     {
         public object Convert( object value, Type targetType, object parameter, System.Globalization.CultureInfo culture )
         {
-            VirtualizingCollection<I2CTransfer> v = value as VirtualizingCollection<I2CTransfer>;
+            // Also used by the SPI transfer list.
+            System.Collections.ICollection v = value as System.Collections.ICollection;
             return v != null && v.Count == 0 ? Visibility.Visible : Visibility.Hidden;
         }
 

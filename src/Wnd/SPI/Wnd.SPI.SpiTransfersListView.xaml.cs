@@ -1,9 +1,6 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using LogStormStudio;
-using LogStormStudio.Ctrl.OutputFiles;
 using LogStormStudio.Decoders.SPI;
 
 
@@ -22,25 +19,6 @@ namespace LogStormStudio.Wnd.SPI
         public SpiTransfersListView()
         {
             InitializeComponent();
-        }
-    }
-
-    // Display control for "no SPI transfers available"
-    [ValueConversion(typeof(object), typeof(Visibility))]
-    public class NoTransferConverter : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
-        {
-            VirtualizingCollection<SpiTransfer> v = value as VirtualizingCollection<SpiTransfer>;
-            return v != null && v.Count == 0 ? Visibility.Visible : Visibility.Hidden;
-        }
-
-        /// <summary>
-        /// One-way only; nothing flows back from the notice's visibility.
-        /// </summary>
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
-        {
-            return null;
         }
     }
 }
