@@ -73,21 +73,11 @@ namespace LogStormStudio.Ctrl.Report
         }
 
         /// <summary>
-        /// Takes the project file's path; the .dat files are named after the project name, i.e.
-        /// the file name without folder and extension (the rule of Registry.SetProjectFileName).
+        /// The .dat files are named after the project name, e.g. "demo" gives demo_1.dat.
         /// </summary>
-        public void SetDatFileName(string projectFileName)
+        public void SetDatFileName(string projectName)
         {
-            int i = 0;
-            this.projectName = projectFileName;
-            if ((i = this.projectName.LastIndexOf('\\')) > 0)
-            {
-                this.projectName = this.projectName.Substring(i + 1);
-            }
-            if ((i = this.projectName.LastIndexOf('.')) > 0)
-            {
-                this.projectName = this.projectName.Substring(0, i);
-            }
+            this.projectName = projectName;
         }
 
         public void SetSamplesPerDataFile(uint samplesPerDataFile)

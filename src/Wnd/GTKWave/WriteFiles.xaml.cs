@@ -76,7 +76,7 @@ namespace LogStormStudio.Wnd.GTKWave
                 this.writeVcdFile.SetTime(this.mainWnd.configStore.logging.ClockDivision * 10);
                 this.writeVcdFile.SetDecoder(this.mainWnd.configStore.gtkWaveConfig.decoder);
                 this.writeVcdFile.SetDatFileDir(this.mainWnd.configStore.gtkWaveConfig.resultDir);
-                this.writeVcdFile.SetDatFileName(this.mainWnd.registry.ProjectFileName);
+                this.writeVcdFile.SetDatFileName(this.mainWnd.registry.ProjectName);
                 // Converts the split size into samples per file: unit 2 is thousands, 1 millions
                 // and 0 billions, matching the Ks, Ms and Gs labels. Example: SplitSize 4 with
                 // unit 1 gives 4000000.
