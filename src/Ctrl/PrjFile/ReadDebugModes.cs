@@ -4,41 +4,29 @@ namespace LogStormStudio.Ctrl.PrjFile
 {
   /// <summary>
   /// Reads the [DebugModes] section written by WriteDebugModes into configStore.debugModes.
-  /// "True" and "False" are recognised; another word or no value keeps the flag. Unknown keys are
-  /// ignored and every key returns 0.
+  /// "True" and "False" are recognised (RdEnable); another word or no value keeps the flag.
+  /// Unknown keys are ignored and every key returns 0.
   /// </summary>
-  class ReadDebugModes : ReadSection
+  class ReadDebugModes : ReadTrigger
   {
     public override int DecodeFields()
     {
+      bool MyEnable;
+
       switch (ReadSupport.field)
       {
         case "DisableLoadFirmware":
-          configStore.debugModes.DisbaleLoadFirmware = RdBool(configStore.debugModes.DisbaleLoadFirmware);
+          MyEnable = configStore.debugModes.DisbaleLoadFirmware;
+          RdEnable(ref MyEnable);
+          configStore.debugModes.DisbaleLoadFirmware = MyEnable;
           break;
         case "UseDebugCounter":
-          configStore.debugModes.UseDebugCounter = RdBool(configStore.debugModes.UseDebugCounter);
+          MyEnable = configStore.debugModes.UseDebugCounter;
+          RdEnable(ref MyEnable);
+          configStore.debugModes.UseDebugCounter = MyEnable;
           break;
       }
       return 0;
-    }
-
-    private bool RdBool(bool current)
-    {
-      if (ReadSupport.values.Count < 1)
-      {
-        return current;
-      }
-
-      switch (ReadSupport.values[0].Data)
-      {
-        case "True":
-          return true;
-        case "False":
-          return false;
-        default:
-          return current;
-      }
     }
   }
 }

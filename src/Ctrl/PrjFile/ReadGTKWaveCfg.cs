@@ -7,9 +7,9 @@ namespace LogStormStudio.Ctrl.PrjFile
 {
 	/// <summary>
 	/// Reads the [GTKWaveCfg] section back into the GTKWave window, which is taken from the main
-	/// window; the mirror of WriteGTKWaveCfg. Unknown keys are ignored and every key returns 0.
+	/// window; the mirror of WriteGTKWaveCfg. True/False are read by RdEnable. Unknown keys are ignored and every key returns 0.
 	/// </summary>
-	internal class ReadGTKWaveCfg : ReadSection
+	internal class ReadGTKWaveCfg : ReadTrigger
 	{
 		GTKWave gtkWave;
 
@@ -25,7 +25,7 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch (field)
 			{
 				case "DisplayAllSamples":
-					gtkWave.displayAllSamplesCheckBox.IsChecked = RdBool(gtkWave.displayAllSamplesCheckBox.IsChecked);
+					gtkWave.displayAllSamplesCheckBox.IsChecked = RdBool(gtkWave.displayAllSamplesCheckBox.IsChecked == true);
 					break;
 				case "FirstSample":
 					if (values.Count < 1) break;
@@ -36,7 +36,7 @@ namespace LogStormStudio.Ctrl.PrjFile
 					gtkWave.LastSample = UInt32.Parse(values[0].Data);
 					break;
 				case "DisplayRawSamples":
-					gtkWave.displayRawSamples.IsChecked = RdBool(gtkWave.displayRawSamples.IsChecked);
+					gtkWave.displayRawSamples.IsChecked = RdBool(gtkWave.displayRawSamples.IsChecked == true);
 					break;
 				case "AvailableGroups":
 					RdGroups(gtkWave.availableGroups);
@@ -45,7 +45,7 @@ namespace LogStormStudio.Ctrl.PrjFile
 					RdGroups(gtkWave.selectedGroups);
 					break;
 				case "SortSelectedGroups":
-					gtkWave.sortGroupsListCheckBox.IsChecked = RdBool(gtkWave.sortGroupsListCheckBox.IsChecked);
+					gtkWave.sortGroupsListCheckBox.IsChecked = RdBool(gtkWave.sortGroupsListCheckBox.IsChecked == true);
 					break;
 				default:
 					break;
@@ -53,25 +53,10 @@ namespace LogStormStudio.Ctrl.PrjFile
 			return 0;
 		}
 
-		/// <summary>
-		/// "True" gives true, "False" false; no value or another word keeps current.
-		/// </summary>
-		private bool? RdBool(bool? current)
+		private bool RdBool(bool current)
 		{
-			if (values.Count < 1)
-			{
-				return current;
-			}
-
-			switch (values[0].Data)
-			{
-				case "True":
-					return true;
-				case "False":
-					return false;
-				default:
-					return current;
-			}
+			RdEnable(ref current);
+			return current;
 		}
 
 		/// <summary>
