@@ -117,12 +117,9 @@ namespace LogStormStudio.Wnd.GTKWave
             List<string> groupList = new List<string>();
             List<string> cleanList = new List<string>();
 
-            // With "display all" checked, the range fields are hidden and reset to the full
-            // min..max range before the dialog is shown.
-            if(displayAllSamplesCheckBox.IsChecked == true)
-            {
-                this.UpdateSampleSelection(false);
-            }
+            // The range fields follow the check box, which a project load may have set: with
+            // "display all" checked they are hidden and reset to the full min..max range.
+            this.UpdateSampleSelection(displayAllSamplesCheckBox.IsChecked != true);
 
             SetPosition();
             // New groups are added before stale ones are removed, so both lists end up matching

@@ -118,7 +118,7 @@ namespace LogStormStudio.Wnd.Main
         }
 
         /// <summary>
-        /// Rewrites the whole file. Any failure, such as a missing folder, returns -1 and leaves
+        /// Rewrites the whole file, creating its folder first. Any failure returns -1 and leaves
         /// the list in memory unchanged.
         /// </summary>
         private int Save()
@@ -126,6 +126,7 @@ namespace LogStormStudio.Wnd.Main
             int retValue = 0;
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(RecentPath));
                 using (StreamWriter file = new StreamWriter(RecentPath))
                 {
                     for (int i = 0; i < Count; i++)
