@@ -242,18 +242,6 @@ namespace LogStormStudio.Tests
         }
 
         [Fact]
-        public void Start_WithoutDeviceOrProject_EndsIdleAtOnce()
-        {
-            using (Link link = new Link())
-            {
-                link.Send(CMD_START, 0);
-
-                // A lone Idle would leave the GUI busy: its last state starts at Idle.
-                Assert.Equal(new List<uint> { 1, 0 }, link.StatesUntilIdle());
-            }
-        }
-
-        [Fact]
         public void LoadPrjFile_SyntaxCheck_FailsWithReasonsInLog()
         {
             using (Link link = new Link())

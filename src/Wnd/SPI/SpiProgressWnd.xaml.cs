@@ -87,5 +87,18 @@ namespace LogStormStudio.Wnd.SPI
         {
             this.decoder.Cancel();
         }
+
+        /// <summary>
+        /// Closing the window during a decode cancels it as the Cancel button does; the window
+        /// stays open until RunWorkerCompleted closes it.
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            if (this.IsBusy())
+            {
+                this.decoder.Cancel();
+                e.Cancel = true;
+            }
+        }
     }
 }
