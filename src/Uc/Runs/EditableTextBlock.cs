@@ -166,8 +166,8 @@ namespace LogStormStudio.Uc.Runs
                 curDir = mw.configStore.logging.OutputDir+"\\"+curName;
                 newDir = mw.configStore.logging.OutputDir+"\\"+newName;
 
-                // If the move throws, none of the updates below run. An exception from those
-                // updates also shows the same message.
+                // If the move throws, none of the updates below run and the old name is shown
+                // again. An exception from those updates also shows the same message.
                 System.IO.Directory.Move(curDir, newDir);
 
                 mw.RunHistory.FindEditableTextBlock();//fills EditableText in history item
@@ -184,6 +184,8 @@ namespace LogStormStudio.Uc.Runs
               }
             catch (Exception)
             {
+                if (System.IO.Directory.Exists(curDir))
+                    Text = curName;
                 string msg = "";
                 msg += "Failed to rename directory " + curDir;
                 MessageBox.Show(msg, "", MessageBoxButton.OK, MessageBoxImage.Exclamation);
