@@ -77,8 +77,8 @@ namespace LogStormStudio.Uc.Runs
             // Create an array representing the files in the current directory.
             DirectoryInfo[] MySub = DIR.GetDirectories();
            
-            // number of directories equal to number of history items. Nothing to do...
-            if (MySub.Length == runHistoryList.Count)
+            // number of directories equal to number of history items, each one listed. Nothing to do...
+            if (MySub.Length == runHistoryList.Count && MySub.All(d => InList(d.Name, ref runHistoryList)))
                 return;
 
             //sort it oldest first
