@@ -128,8 +128,8 @@ namespace LogStormStudio.Uc.Result
             if (formatedValue != "")
             {
                 // && binds tighter than ||, so this means (whole word and equal) or (not whole
-                // word and contained).
-                if (findCfg.MatchWholeWord && property == formatedValue
+                // word and contained). The whole word gets the row's leading zeros first.
+                if (findCfg.MatchWholeWord && property == formatedValue.PadLeft(property.Length, '0')
                 || findCfg.MatchWholeWord == false && property.Contains(formatedValue))
                 {
                     UpdateScrollViewer(index);
@@ -273,7 +273,7 @@ namespace LogStormStudio.Uc.Result
                             unsigned /= 2;
                         }
 
-                        return unsignedBin;
+                        return unsignedBin == "" ? "0" : unsignedBin;
                     }
                     catch (System.Exception) { return ""; }
                     
