@@ -115,7 +115,7 @@ namespace LogStormStudio.Uc.Result
 			// matches.
 			if (format_value != "")  // could not convert
 			{
-				if ((findCfg.MatchWholeWord == true && itemsProperty == format_value) ||
+				if ((findCfg.MatchWholeWord == true && itemsProperty == (property == "Value" ? "0x" + format_value.PadLeft(5, '0') : format_value)) ||
 					(findCfg.MatchWholeWord == false && itemsProperty.Contains(format_value)))
 				{
 					UpdateScrollViewer(index);
@@ -183,8 +183,8 @@ namespace LogStormStudio.Uc.Result
 							}
 							number = System.Convert.ToUInt32(value, 16);
 							// The search text is reduced to plain uppercase hex without leading
-							// zeros, so in whole-word mode it only equals a list value that is
-							// itself "0x"-prefixed if that prefix is absent, e.g. "1A".
+							// zeros; whole-word mode adds the list's "0x" and zeros back, so
+							// "1A" equals "0x0001A".
 							return String.Format("{0:X}", (number));
 
 						}
