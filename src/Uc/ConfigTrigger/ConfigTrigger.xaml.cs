@@ -36,6 +36,7 @@ namespace LogStormStudio.Uc.ConfigTrigger
 
 			if (enable)
 			{
+				mainWnd.ConfigTrigger.stopButton.IsChecked = false;
 				StopChecked(false);
 			}
 
