@@ -76,9 +76,12 @@ namespace LogStormStudio.Ctrl
 
             //
             // Wait until the core has created it's app mutex
-            // If the core don't create it, it will never crash (right?)
+            // If the core don't reply in time there is no mutex to watch, so no detection is started
             //
-            WaitAppMutex();
+            if (!WaitAppMutex())
+            {
+                return;
+            }
 
             //
             // Create application crash mutex
@@ -106,10 +109,12 @@ namespace LogStormStudio.Ctrl
         }
 
         /// <summary>
-        /// Wait until the core has created it's mutex
+        /// Wait until the core has created it's mutex; false when no reply came within 10 s
         /// </summary>
-        private void WaitAppMutex()
+        private bool WaitAppMutex()
         {
+            const int time2Wait = 10000;
+
             // Expect reply
             msgDisp.msgWaitAppMutex.handler += new MsgWaitAppMutex.Handler(AppMutexStarted);
 
@@ -117,10 +122,12 @@ namespace LogStormStudio.Ctrl
             cmdEnc.WaitAppMutex();
 
             // Wait for reply
-            appMutexStartedEvent.WaitOne();
+            bool appMutexStarted = appMutexStartedEvent.WaitOne(time2Wait);
 
             // Unsubscribe reply from core
             msgDisp.msgWaitAppMutex.handler -= new MsgWaitAppMutex.Handler(AppMutexStarted);
+
+            return appMutexStarted;
         }
 
         public void AppMutexStarted()
@@ -142,6 +149,8 @@ namespace LogStormStudio.Ctrl
                 switch (index)
                 {
                     case HANDLE_ID_CRASH:
+                        // The wait took ownership of the core's released mutex
+                        AppMutex.ReleaseMutex();
                         break;
                     default:
                         break;
@@ -169,7 +178,7 @@ namespace LogStormStudio.Ctrl
         /// </summary>
         public void Stop()
         {
-            // If Start was never called there is no event to set.
+            // If Start was never called or had no reply from the core there is no event to set.
             if (stopEvent != null)
             {
                 stopEvent.Set();
