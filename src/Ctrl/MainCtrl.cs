@@ -276,14 +276,14 @@ namespace LogStormStudio.Ctrl
     }
 
     /// <summary>
-    /// Unit 2 multiplies by 1000, 1 by a million and 0 by a billion; the product can overflow uint,
-    /// e.g. 5 in unit 0 wraps.
+    /// Unit 2 multiplies by 1000, 1 by a million and 0 by a billion; the product is kept in a ulong,
+    /// as e.g. 5 in unit 0 does not fit a uint.
     /// </summary>
-    public uint MakeFileSize()
+    public ulong MakeFileSize()
     {
       MainWnd mw = (MainWnd)App.Current.MainWindow;
 
-      uint fileSize = mw.configStore.logging.SplitSize;
+      ulong fileSize = mw.configStore.logging.SplitSize;
 
       switch (mw.configStore.logging.SplitSizeUnit)
       {
@@ -310,7 +310,7 @@ namespace LogStormStudio.Ctrl
     {
       MakeFilesNames(outputFileNr);
 
-      uint fileSize = MakeFileSize();
+      ulong fileSize = MakeFileSize();
 
       fileCacheSample.SetFile(ref sampleFile);
       fileCacheSample.SetMaxSampleFileSize(fileSize);

@@ -90,6 +90,8 @@ namespace LogStormStudio.Tests
             Assert.Equal(5, samples.Count);
             Assert.Equal(1001UL, samples[0].Nr);
             Assert.Equal(1005UL, samples[4].Nr);
+            // Split size 1 Gs, file 6: five files before it hold more samples than a uint.
+            Assert.Equal(5000000001UL, Samples(WriteDat("P_6.dat", 1), 1000000000, 6)[0].Nr);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
         private C5.TreeDictionary<K, V> mainDic;
         private C5.LinkedList<K> timeList;
 
-        protected uint maxSampleFileSize;
+        protected ulong maxSampleFileSize;
         protected uint fileIndex;
 
         public FileCacheBase()
@@ -24,7 +24,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
             this.timeList = new C5.LinkedList<K>();
         }
 
-        public void SetMaxSampleFileSize(uint maxSampleFileSize)
+        public void SetMaxSampleFileSize(ulong maxSampleFileSize)
         {
             this.maxSampleFileSize = maxSampleFileSize;
         }
