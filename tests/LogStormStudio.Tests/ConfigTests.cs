@@ -114,7 +114,7 @@ namespace LogStormStudio.Tests
         {
             string path = Path.Combine(dir, "lines.lsp");
             File.WriteAllText(path, "#####\n# Probe Groups #\n\n[ProbeGroupsCfg]\n" +
-                "Group = \"Data bus\" \"19-16, 3, 0\" Hex\n  SplitSize     = 4 Ks\nPrjFileVer = 1.25\n");
+                "Group = \"Data bus\" \"19-16, 3, 0\" Hex\n  SplitSize     = 4 Ks\nPrjFileVer = 1.25\nGroup = \"\" \"3-0\" Bin\n");
             using (StreamReader file = new StreamReader(path))
             {
                 ReadSupport.LineNr = -1;
@@ -147,6 +147,10 @@ namespace LogStormStudio.Tests
                 ReadSupport.ReadLine(file, true);
                 Assert.Equal(1u, ReadSupport.GetIntPartFromFloat(ReadSupport.values[0].Data));
                 Assert.Equal(25u, ReadSupport.GetDecPartFromFloat(ReadSupport.values[0].Data));
+
+                // An empty quoted value does not empty the values after it.
+                ReadSupport.ReadLine(file, true);
+                Assert.Equal(new[] { "", "3-0", "Bin" }, ReadSupport.values.Select(v => v.Data).ToArray());
             }
         }
 

@@ -44,8 +44,6 @@ namespace LogStormStudio.Ctrl.PrjFile
 			values.Clear();
 			value_struct value;
 
-			// This flag is never reset inside the loop, so once an empty "" value is seen, every
-			// later value on the line is also stored as empty.
 			bool EmptyValueString = false;
 			if (!IsEmpty(line) && !IsComment(line) && !IsSection(line) && DecodeLine)
 			{
@@ -61,13 +59,13 @@ namespace LogStormStudio.Ctrl.PrjFile
 				if (!IsEmpty(field))
 				{
 					for (; (i < line.Length) && (line[i] != '='); i++);
-					// When no '=' follows the field, i equals line.Length and this index throws.
-					if (line[i] == '=')
+					if ((i < line.Length) && (line[i] == '='))
 						i++;
 
 					while (i < line.Length)
 					{
 						ReadingString = false;
+						EmptyValueString = false;
 
 						for (; (i < line.Length) && (line[i] == ' '); i++);
 
