@@ -226,9 +226,7 @@ namespace LogStormStudio.Ctrl.PrjFile
         {
             int idx = 0;
 
-            // A dot in a folder name with no extension on the file would cut the path at that
-            // folder instead.
-            if ((idx = FileName.LastIndexOf(".")) >= 0)
+            if ((idx = FileName.LastIndexOf(".")) > FileName.LastIndexOf("\\"))
             {
                 string tmp = FileName.Substring(0, idx);
 

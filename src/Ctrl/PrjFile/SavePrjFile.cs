@@ -59,6 +59,7 @@ namespace LogStormStudio.Ctrl.PrjFile
 			catch (Exception)
 			{
 				MessageBox.Show("Unable to create project file \"" + fileName + "\"", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+				mainWnd.mainCtrl.msgDisp.msgLoadPrjFileHandler.handler -= new MsgLoadPrjFile.Handler(ReadPrjFileMsg);
 				if (file != null)
 				{
 					file.Close();
@@ -74,8 +75,8 @@ namespace LogStormStudio.Ctrl.PrjFile
 		{
 		int  inx = 0;
 
-			// A name without a dot is returned unchanged.
-			if ((inx = FileName.LastIndexOf(".")) < 0)
+			// A name without a dot after the last '\' is returned unchanged.
+			if ((inx = FileName.LastIndexOf(".")) <= FileName.LastIndexOf("\\"))
 			{
 				return FileName;
 			}
