@@ -359,6 +359,7 @@ namespace LogStormStudio.Ctrl
       // Old results are cleared before the start command so the lists fill only with the new job.
       if (displayControlSample != null) displayControlSample.Clear();
       if (displayControlRun != null) displayControlRun.Clear();
+      if (displayControlOverflow != null) displayControlOverflow.Clear();
       if (displayControlStatus != null) displayControlStatus.Clear();
       if (displayControlGroups != null) displayControlGroups.Clear(true);
 
@@ -442,7 +443,7 @@ namespace LogStormStudio.Ctrl
             }
             mw.RunHistory.Populate(true);
           }
-          else if ((statusBits & DEVICE_DISCONNECTED) != 0)
+          if ((statusBits & DEVICE_DISCONNECTED) != 0)
           {
             mw.registry.SelectedDevice = "";
             mw.DeviceConnected(false);
