@@ -237,10 +237,10 @@ namespace LogStormStudio.Wnd.DevSel
                 if (_LogStormDeviceList[DevListCtrl.SelectedIndex].Connected == false)
                 {
                     // Stop scanning and wait for a pending answer, so the list is not rebuilt
-                    // while connecting. The selection is re-checked afterwards because a rebuild
-                    // may have cleared it.
+                    // while connecting. The wait lets the dispatcher run the answer's list updates,
+                    // so the selection is re-checked afterwards because a rebuild may have cleared it.
                     timer.Stop();
-                    while(Scanning) { Thread.Sleep(1); }
+                    while(Scanning) { Thread.Sleep(1); Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() => { })); }
                     if (DevListCtrl.SelectedIndex >= 0)
                     {
                         mw.registry.SelectedDevice = _LogStormDeviceList[DevListCtrl.SelectedIndex].SerialNumber;
@@ -276,7 +276,7 @@ namespace LogStormStudio.Wnd.DevSel
                 if (_LogStormDeviceList[DevListCtrl.SelectedIndex].Connected == true)
                 {
                     timer.Stop();
-                    while (Scanning) { Thread.Sleep(1); }
+                    while (Scanning) { Thread.Sleep(1); Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() => { })); }
                     DisconnectWnd();
                     DisconnectAllDevices();
                     mw.registry.SelectedDevice = "";
