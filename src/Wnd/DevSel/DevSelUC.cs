@@ -161,7 +161,7 @@ namespace LogStormStudio.Wnd.DevSel
             String serNumStr = "";
             bool inUse = false;
 
-            this.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => { this._LogStormDeviceList.Clear(); }));          
+            this.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => { this._LogStormDeviceList.Clear(); Connected = false; }));          
             
             for (int i = 0; i < NrDev; i++)
              {
@@ -199,14 +199,14 @@ namespace LogStormStudio.Wnd.DevSel
         }
 
         /// <summary>
-        /// Selects the first row and any connected row. Connected ends up holding the state of the
-        /// last row added.
+        /// Selects the first row and any connected row. Connected ends up true when any row added
+        /// since the list was cleared is connected.
         /// </summary>
         public void Add(bool connected, String serialNumber, String linkType, String deviceName, bool inUse)
         {
 
             _LogStormDeviceList.Add(new LogStormDevice() { Connected = connected, SerialNumber = serialNumber, LinkType = linkType, DeviceName = deviceName, State = inUse ? "Used" : "Free"});
-            Connected = connected;
+            Connected |= connected;
             if (_LogStormDeviceList.Count == 1 || _LogStormDeviceList[_LogStormDeviceList.Count -1].Connected)
             {
                 DevListCtrl.SelectedIndex = _LogStormDeviceList.Count - 1;
