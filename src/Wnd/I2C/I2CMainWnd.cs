@@ -320,6 +320,10 @@ namespace LogStormStudio.Wnd.I2C
 
         public void GTKWave_Click(object sender, RoutedEventArgs e)
         {
+            if (historyUC.historyComboBox.SelectedItem == null)
+            {
+                return;
+            }
             String dirName = historyUC.historyComboBox.SelectedItem.ToString();
 
             

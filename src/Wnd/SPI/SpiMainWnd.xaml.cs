@@ -336,7 +336,10 @@ namespace LogStormStudio.Wnd.SPI
 
 		private void GTKWave_Click(object sender, RoutedEventArgs e)
 		{
-			// Requires a selected run, since a null SelectedItem throws here.
+			if (historyUC.historyComboBox.SelectedItem == null)
+			{
+				return;
+			}
 			string runDir = historyUC.historyComboBox.SelectedItem.ToString();
 			// The result directory comes from the logging config, not from outputdirName.
 			string outputDir = mw.configStore.logging.OutputDir;
