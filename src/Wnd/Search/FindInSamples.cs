@@ -322,6 +322,7 @@ namespace LogStormStudio.Wnd.Search {
 
             // A new reader is opened so the wrap pass starts from an empty read buffer after the
             // earlier seeks.
+            sr.Close();
             sr = new StreamReader(fileName);
 
             // Wrap Around File
@@ -423,7 +424,9 @@ namespace LogStormStudio.Wnd.Search {
         }
 
         private void CloseFile() {
-            sr.Close();
+            if (sr != null) {
+                sr.Close();
+            }
         }
 
         private void UpdateScrollViewer(int index) {
