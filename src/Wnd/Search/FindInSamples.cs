@@ -202,6 +202,7 @@ namespace LogStormStudio.Wnd.Search {
             // Wrap Around File
             if (this.wrapAround && matchIdx == MATCH_NOT_FOUND && this.fromLineNr != 0) {
                 sr.BaseStream.Position = 0;
+                sr.DiscardBufferedData();
                 curLine = 0;
                 // The wrap pass covers lines 0 up to and including the starting line, so the
                 // selected row itself can match here.
