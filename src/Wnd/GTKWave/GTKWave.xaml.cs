@@ -133,7 +133,7 @@ namespace LogStormStudio.Wnd.GTKWave
 
         private bool NoSamples()
         {
-            return minLabel.Content == "-";
+            return (string)minLabel.Content == "-";
         }
 
         public void ForceClose()
