@@ -123,6 +123,11 @@ namespace LogStormStudio.Wnd.GTKWave
                     this.MakeGTKWaveStartGUI();
                     this.startGTKWave = new StartGTKWave();
                     this.startGTKWave.Go(this.mainWnd, "tmp");
+                    // A Cancel clicked before the viewer had started found nothing to stop.
+                    if (this.cancel)
+                    {
+                        this.startGTKWave.Cancel();
+                    }
                 }
                 
 
