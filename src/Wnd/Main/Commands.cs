@@ -56,7 +56,7 @@ namespace LogStormStudio.Wnd.Main
 				SaveFileDialog dlg = new SaveFileDialog();
 				dlg.Title = "Save Project";
 				dlg.FileName = registry.ProjectFileName;// Default file name
-				dlg.DefaultExt = ".txt";// Default file extension
+				dlg.DefaultExt = ".lsp";// Default file extension
 				dlg.Filter = "Log Storm Project Files (*.lsp)|*.lsp|All Files (*.*)|*.*";
 			
 				FileRes = dlg.ShowDialog();
