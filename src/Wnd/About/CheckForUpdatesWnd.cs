@@ -53,13 +53,13 @@ namespace LogStormStudio.Wnd.About
 		/// </summary>
 		private void bw_DoWork(object sender, DoWorkEventArgs e)
 		{
-			WebClient webClient = new WebClient();
+			using WebClient webClient = new WebClient();
 			webClient.Proxy = null;//Speed up the initialization
 
 			try
 			{
-				Stream data = webClient.OpenRead("http://www.lanrotec.example/files/download/logstormversion.txt");
-				StreamReader myStreamReader = new StreamReader(data);
+				using Stream data = webClient.OpenRead("http://www.lanrotec.example/files/download/logstormversion.txt");
+				using StreamReader myStreamReader = new StreamReader(data);
 			
 				fileStr = myStreamReader.ReadToEnd();
 		
