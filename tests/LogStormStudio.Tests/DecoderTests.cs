@@ -320,6 +320,35 @@ namespace LogStormStudio.Tests
             Assert.Equal(new byte[] { 1, 0, 0, 0, 0xA5, 0x3F, 0xC0, 0x10, 0x81, 0x7E }, File.ReadAllBytes(FileName("spid")));
         }
 
+        // One select line leaves and another enters on a sampling clock edge: the bit closes the
+        // first transfer and the second starts on that sample.
+        [Fact]
+        public void Spi_SlaveSelect_HandOverOnClockEdge_EndsOneTransferAndStartsNext()
+        {
+            DefinedDecoderSPI d = SpiDecoderDef(1);
+            d.SlaveSelectEnable = true;
+            d.SlaveSelectLines = new List<uint> { 1, 2 };
+            d.SlaveSelectPolarity = DefinedDecoderSPI.Polarity.ActiveLow;
+
+            SpiBus bus = new SpiBus(1, 2);
+            bus.Ss[0] = bus.Ss[1] = true;
+            bus.Idle(2);
+            bus.Ss[0] = false; bus.Idle(1);
+            bus.Frame(3, 0x5);
+            // sample 12: select 0 off, select 1 on, rising edge with data 1
+            bus.Ss[0] = true; bus.Ss[1] = false; bus.Sample(true);
+            bus.Frame(8, 0x81);
+            bus.Ss[1] = true; bus.Idle(1);
+
+            DecodeSpi(d, bus, (ft, fd) => new SpiDecodeSampleUseSlaveSelect(ref d, ref ft, ref fd));
+            List<uint[]> t = ReadSpiTransfers();
+
+            Assert.Equal(2, t.Count);
+            Assert.Equal(new uint[] { 2, 4, 4, 12, 1 }, t[0]);
+            Assert.Equal(new uint[] { 12, 5, 8, 36, 2 }, t[1]);
+            Assert.Equal(new byte[] { 1, 0, 0, 0, 0xB0, 0x81 }, File.ReadAllBytes(FileName("spid")));
+        }
+
         [Fact]
         public void Spi_FrameSize_SplitsContinuousClockIntoFrames()
         {

@@ -42,8 +42,9 @@ namespace LogStormStudio.Decoders.SPI
 								detectedSamplingEdge = false;
 								spiTransferInfo.StartOfTransfer(currentOffset);
 								// A sampling edge on the same sample that starts the transfer must
-								// still be handled, so the Transfer state is re-run on it.
-								decodeAgain = SamplingClkEdge();
+								// still be handled, so the Transfer state is re-run on it, unless
+								// this sample also ended a transfer, which already took the bit.
+								decodeAgain = SamplingClkEdge() && !EndOfTransfer();
 								state = State.Transfer;
 							}
 							break;
