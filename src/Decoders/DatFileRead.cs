@@ -20,7 +20,7 @@ namespace LogStormStudio.Decoders
         string datFileNameIndexed = "";
         uint datLength;
         uint dataRdLength;
-        uint samplesPerDatFile;
+        ulong samplesPerDatFile;
 
         // file
         uint datFileLineNr;
@@ -65,7 +65,7 @@ namespace LogStormStudio.Decoders
                 datArrayAscii = new byte[dataRdLength];
         }
 
-        public void SetSamplesPerDataFile(uint samplesPerDatFile)
+        public void SetSamplesPerDataFile(ulong samplesPerDatFile)
         {
             this.samplesPerDatFile = samplesPerDatFile;
         }
@@ -75,12 +75,14 @@ namespace LogStormStudio.Decoders
         public uint GoToSample(ulong sampleNr)
         {
             datFileNr = (uint)(sampleNr / samplesPerDatFile) + 1;
-            OpenFile(datFileNr);
+            // 0 tells the caller that the data file could not be opened.
+            if (OpenFile(datFileNr) != 0)
+                return 0;
             GoToLine((uint)(sampleNr % samplesPerDatFile));
             return datFileNr;
         }
 
-        public void GetSample(ref byte[] datArray, out bool switchedFile, out uint lineNr)
+        public int GetSample(ref byte[] datArray, out bool switchedFile, out uint lineNr)
         {
             int nrRead = 0;
             switchedFile = false;
@@ -88,13 +90,16 @@ namespace LogStormStudio.Decoders
             do
             {
                 // A short read means the end of the current file, so reading continues from the
-                // next numbered file. If that file is missing, OpenFile returns -1 without a new
-                // stream and the loop reads from a closed stream.
+                // next numbered file. If that file is missing, -1 is returned.
                 nrRead = datStream.Read(datArrayAscii, 0, (int)dataRdLength);
 
                 if (nrRead != dataRdLength)
                 {
-                    OpenFile(++datFileNr);
+                    if (OpenFile(++datFileNr) != 0)
+                    {
+                        lineNr = 0;
+                        return -1;
+                    }
                     switchedFile = true;
                     datFileLineNr = 0;
                 }
@@ -132,6 +137,7 @@ namespace LogStormStudio.Decoders
                 for (int z = 0; z < datArray.Length; z++)
                     datArray[z] = 0;
             }
+            return 0;
         }
 
         // --------------------------------------------------------------------------
@@ -140,7 +146,7 @@ namespace LogStormStudio.Decoders
         {
             datFileLineNr = lineNr;
             // Seeking works because every line has the same fixed length, dataRdLength.
-            datStream.Seek((long)(datFileLineNr * dataRdLength), SeekOrigin.Begin);
+            datStream.Seek((long)datFileLineNr * dataRdLength, SeekOrigin.Begin);
             return 0;
         }
 

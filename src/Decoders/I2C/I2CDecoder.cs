@@ -104,10 +104,14 @@ namespace LogStormStudio.Decoders.I2C
 			datFileRead.SetDataWidth(nrOfProbes);
 			// Samples per data file from the split unit: unit 0 multiplies by 1e9, 1 by 1e6, 2 by
 			// 1e3, any other value by 1. For example, splitSize 4 with unit 1 gives 4,000,000.
-			datFileRead.SetSamplesPerDataFile(splitSize * (splitSizeUnit == 2 ? (uint)(1e3) : 1) * (splitSizeUnit == 1 ? (uint)(1e6) : 1) * (splitSizeUnit == 0 ? (uint)(1e9) : 1));
+			datFileRead.SetSamplesPerDataFile((ulong)splitSize * (splitSizeUnit == 2 ? (uint)(1e3) : 1) * (splitSizeUnit == 1 ? (uint)(1e6) : 1) * (splitSizeUnit == 0 ? (uint)(1e9) : 1));
 			// The position actually reached is what the output files are opened with, not the
 			// requested firstSample.
 			uint actualFirstSample = datFileRead.GoToSample(firstSample);
+			if (actualFirstSample == 0)
+			{
+				return -1;
+			}
 
 			i2cFileTransfer.SetDatFileDir(resultDir);
 			i2cFileTransfer.SetProjectName(projectName);
@@ -133,7 +137,11 @@ namespace LogStormStudio.Decoders.I2C
 			for (UInt64 sampleIndex = 0; sampleIndex < nrOfSamples; sampleIndex++)
 			{
 				prevQty = qty;
-				datFileRead.GetSample(ref datArray, out newQty, out qty);
+				if (datFileRead.GetSample(ref datArray, out newQty, out qty) != 0)
+				{
+					rc = -1;
+					break;
+				}
 				if (newQty == true)
 				{
 					// qty has belongs to a new data file(i.e. 0...prevQty, 0..qty)

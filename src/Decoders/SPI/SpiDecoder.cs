@@ -106,9 +106,13 @@ namespace LogStormStudio.Decoders.SPI
 			datFileRead.SetDataWidth(nrOfProbes);
 			// Samples per data file: unit 0 is ×1e9, 1 is ×1e6, 2 is ×1e3, otherwise ×1. For
 			// example, splitSize 2 with unit 2 gives 2,000.
-			datFileRead.SetSamplesPerDataFile(splitSize * (splitSizeUnit == 2 ? (uint)(1e3) : 1) * (splitSizeUnit == 1 ? (uint)(1e6) : 1) * (splitSizeUnit == 0 ? (uint)(1e9) : 1));
+			datFileRead.SetSamplesPerDataFile((ulong)splitSize * (splitSizeUnit == 2 ? (uint)(1e3) : 1) * (splitSizeUnit == 1 ? (uint)(1e6) : 1) * (splitSizeUnit == 0 ? (uint)(1e9) : 1));
 			// Output files are opened at the position actually reached in the dat files.
 			uint actualFirstSample = datFileRead.GoToSample(firstSample);
+			if (actualFirstSample == 0)
+			{
+				return -1;
+			}
 
 			spiFileTransfer.SetDatFileDir(resultDir);
 			spiFileTransfer.SetProjectName(projectName);
@@ -136,7 +140,11 @@ namespace LogStormStudio.Decoders.SPI
 			for (UInt64 sampleIndex = 0; sampleIndex < nrOfSamples; sampleIndex++)
 			{
 				prevQty = qty;
-				datFileRead.GetSample(ref datArray, out newQty, out qty);
+				if (datFileRead.GetSample(ref datArray, out newQty, out qty) != 0)
+				{
+					rc = -1;
+					break;
+				}
 				if (newQty == true)
 				{
 					// qty has belongs to a new data file(i.e. 0...prevQty, 0..qty)
