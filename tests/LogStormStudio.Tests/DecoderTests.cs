@@ -149,6 +149,16 @@ namespace LogStormStudio.Tests
             byte[] data = File.ReadAllBytes(FileName("i2cd"));
             Assert.Equal(new byte[] { 1, 0, 0, 0 }, data[0..4]);
             Assert.Equal(4 + 3 + 2, data.Length);
+
+            // A line past the last record is not read as a transfer.
+            I2CReadBinFiles read = new I2CReadBinFiles();
+            Assert.Equal(0, read.OpenFiles(FileName("i2ct"), FileName("i2cd")));
+            read.SetStartEnd(1, 2);
+            I2CTransfer row = new I2CTransfer();
+            long lineNr = 0;
+            Assert.Equal(0, read.Read(ref row, ref lineNr));
+            Assert.NotEqual(0, read.Read(ref row, ref lineNr));
+            read.CloseFiles();
         }
 
         // D10: a START followed directly by a STOP is written as its own record.
@@ -196,6 +206,26 @@ namespace LogStormStudio.Tests
             Assert.Equal(0, new I2CExportAsCsvFile().MakeDataString(ref t, ref line));
 
             Assert.Equal("1,134,10,Write,2,11 22 ,", line);
+        }
+
+        // A 10-bit address prefix that is not acknowledged carries no data bytes.
+        [Fact]
+        public void I2C_TenBitAddressNacked_ReadBackWithoutData()
+        {
+            I2CBus bus = new I2CBus();
+            bus.Idle(3);
+            bus.Start(); bus.Byte(0x79 << 1, 1); bus.Stop();
+            bus.Idle(2);
+
+            DecodeI2C(bus);
+            I2CTransfer t = ReadI2C()[0];
+
+            Assert.Equal(10, t.AddrLength);
+            Assert.Equal(0u, t.DataLength);
+            Assert.Equal("", t.DataPreview);
+            string line = "";
+            Assert.Equal(0, new I2CExportAsCsvFile().MakeDataString(ref t, ref line));
+            Assert.Equal("1,079,10,Write,0,,", line);
         }
 
         // ---------------------------------------------------------------- SPI

@@ -121,9 +121,9 @@ namespace LogStormStudio.Decoders.I2C
 
          DataString += ("," + i2cTransfer.AccessType);
 
-         // A 10-bit address takes a second byte on the bus, so for that length one byte is removed
-         // from Data Length and the data bytes are indexes 1 to DataLength-1.
-         DataString += ("," + ((long)i2cTransfer.DataLength - (i2cTransfer.AddrLength == 10 ? 1 : 0)) );
+         // A 10-bit address takes a second byte on the bus, so for that length one byte (when
+         // there is one) is removed from Data Length and the data bytes are indexes 1 to DataLength-1.
+         DataString += ("," + ((long)i2cTransfer.DataLength - (i2cTransfer.AddrLength == 10 && i2cTransfer.DataLength > 0 ? 1 : 0)) );
          DataString += ",";
 
          for( int i=(i2cTransfer.AddrLength == 10 ? 1 : 0); i<(long)i2cTransfer.DataLength; i++ )

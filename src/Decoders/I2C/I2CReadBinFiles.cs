@@ -93,7 +93,9 @@ namespace LogStormStudio.Decoders.I2C
           _lineNr += 1;    
           fst.Position += _TmpData.Length;
 
-          fst.Read(_TmpData, 0, _TmpData.Length);
+          // A short read means the record is past the end of the file.
+          if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
+            return unchecked((int)0x80051008);
   
           try
           {
@@ -104,7 +106,8 @@ namespace LogStormStudio.Decoders.I2C
             return unchecked((int)0x80051003);
           }
 
-          fst.Read(_TmpData, 0, _TmpData.Length);
+          if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
+            return unchecked((int)0x80051008);
 
           try
           {
@@ -115,7 +118,8 @@ namespace LogStormStudio.Decoders.I2C
             return unchecked((int)0x80051004);
           }
    
-          fst.Read(_TmpData, 0, _TmpData.Length);
+          if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
+            return unchecked((int)0x80051008);
 
           try
           {
@@ -143,10 +147,11 @@ namespace LogStormStudio.Decoders.I2C
           i2cTransfer.DataValue = new byte[_TmpDataLength];
 
           fsd.Position = _TmpDataOffset;
-          fsd.Read(i2cTransfer.DataValue, 0, (int)_TmpDataLength);
+          if (fsd.Read(i2cTransfer.DataValue, 0, (int)_TmpDataLength) != _TmpDataLength)
+            return unchecked((int)0x8005100C);
 
-          // For a 10-bit address the low address byte comes from the first data byte.
-          if (i2cTransfer.AddrLength == 10)
+          // For a 10-bit address the low address byte comes from the first data byte, if any.
+          if (i2cTransfer.AddrLength == 10 && i2cTransfer.DataLength > 0)
           {
             i2cTransfer.AddrValue = Make10BitAddr(i2cTransfer.AddrValue, i2cTransfer.DataValue[0]);
           }
