@@ -93,9 +93,7 @@ namespace LogStormStudio.Decoders.I2C
           _lineNr += 1;    
           fst.Position += _TmpData.Length;
 
-          // A short read means the record is past the end of the file.
-          if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
-            return unchecked((int)0x80051008);
+          fst.Read(_TmpData, 0, _TmpData.Length);
   
           try
           {
@@ -106,8 +104,7 @@ namespace LogStormStudio.Decoders.I2C
             return unchecked((int)0x80051003);
           }
 
-          if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
-            return unchecked((int)0x80051008);
+          fst.Read(_TmpData, 0, _TmpData.Length);
 
           try
           {
@@ -118,6 +115,7 @@ namespace LogStormStudio.Decoders.I2C
             return unchecked((int)0x80051004);
           }
    
+          // A short read means the record lies past the end of the file.
           if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
             return unchecked((int)0x80051008);
 

@@ -112,7 +112,6 @@ namespace LogStormStudio.Decoders.SPI
                 // OverflowException, which the IOException handler does not catch.
                 spiTransfer.TransferNr = Convert.ToUInt32(_lineNr) + 1;
 
-                // Short reads are not checked; at end of file the buffer keeps the previous bytes.
                 fst.Read(_TmpData, 0, _TmpData.Length);
                 try
                 {
@@ -154,7 +153,11 @@ namespace LogStormStudio.Decoders.SPI
                     return -2147147770;
                 }
 
-                fst.Read(_TmpData, 0, _TmpData.Length);
+                // A short read means the record lies past the end of the file.
+                if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
+                {
+                    return -2147147766;
+                }
                 try
                 {
                     _TmpSlaveSelectBits= BitConverter.ToUInt32(_TmpData, 0);
@@ -173,7 +176,10 @@ namespace LogStormStudio.Decoders.SPI
 
                 fsd.Position = _TmpDataOffset;
 
-                fsd.Read(spiTransfer.DataValue, 0, (int)(_TmpDataLengthBytes * serialLines.Count));
+                if (fsd.Read(spiTransfer.DataValue, 0, (int)(_TmpDataLengthBytes * serialLines.Count)) != spiTransfer.DataValue.Length)
+                {
+                    return -2147147762;
+                }
 
                 MakeDataField(ref spiTransfer);
                 MakeSerialLinesField(_TmpSlaveSelectBits, ref spiTransfer);
