@@ -215,6 +215,7 @@ namespace LogStormStudio.Decoders.I2C {
                                 WriteVcd("S");
                             }
                             inStartWaveSection = true;
+                            firstTransfer = false;
                             
                             state = State.Start;
 
@@ -240,6 +241,7 @@ namespace LogStormStudio.Decoders.I2C {
                     case State.InitialJunk:
                         if (offset == i2cTransferInfo.StartConditionOffset) {
                             WriteVcd("S");
+                            firstTransfer = false;
 
                             state = State.Start;
                         }
@@ -568,8 +570,7 @@ namespace LogStormStudio.Decoders.I2C {
             // The transfer file is opened and positioned once. Later records are read
             // sequentially.
             if (i2cTransferFileStream == null) {
-                OpenI2cTransferFile();
-                if ((result = MoveToI2cTransferOffset()) != 0) {
+                if ((result = OpenI2cTransferFile()) != 0 || (result = MoveToI2cTransferOffset()) != 0) {
                     return result;
                 }
             }
@@ -654,8 +655,7 @@ namespace LogStormStudio.Decoders.I2C {
             // The data file is positioned from the current record's DataOffset only when it is
             // opened or reopened. Otherwise reading continues where the last transfer ended.
             if (i2cDataFileStream == null) {
-                OpenI2cDataFile();
-                if ((result = MoveToI2cDataOffset()) != 0) {
+                if ((result = OpenI2cDataFile()) != 0 || (result = MoveToI2cDataOffset()) != 0) {
                     return result;
                 }
             }
