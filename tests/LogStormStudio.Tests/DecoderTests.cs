@@ -228,6 +228,30 @@ namespace LogStormStudio.Tests
             Assert.Equal("1,079,10,Write,0,,", line);
         }
 
+        // SwitchFile moves the decoded data to the next numbered file once, at the next transfer end.
+        [Fact]
+        public void DataInfo_SwitchFile_SwitchesOnceAtTransferEnd()
+        {
+            I2CFileData i2cFile = new I2CFileData();
+            SpiFileData spiFile = new SpiFileData();
+            i2cFile.SetDatFileDir(runDir); i2cFile.SetProjectName(PROJECT);
+            spiFile.SetDatFileDir(runDir); spiFile.SetProjectName(PROJECT);
+            Assert.Equal(ReturnCodes.NO_ERR, i2cFile.Open(1, DECODER, "i2cd", 1u));
+            Assert.Equal(ReturnCodes.NO_ERR, spiFile.Open(1, DECODER, "spid", 1u));
+            I2CDataInfo i2c = new I2CDataInfo(ref i2cFile);
+            SpiDataInfo spi = new SpiDataInfo(ref spiFile, 1, true);
+
+            i2c.SwitchFile(); spi.SwitchFile();
+            for (int i = 0; i < 2; i++) { i2c.TransferDone(); spi.TransferDone(); }
+            i2cFile.Close(); spiFile.Close();
+
+            foreach (string tail in new[] { "i2cd", "spid" })
+            {
+                Assert.True(File.Exists(runDir + "\\" + PROJECT + "_2_" + DECODER + "_" + tail + ".bin"));
+                Assert.False(File.Exists(runDir + "\\" + PROJECT + "_3_" + DECODER + "_" + tail + ".bin"));
+            }
+        }
+
         // ---------------------------------------------------------------- SPI
 
         // One entry per sample: clock, serial line bits, slave select bits.

@@ -116,6 +116,7 @@ namespace LogStormStudio.Decoders.I2C
          {
             // The switch waits for a transfer boundary, so one transfer never spans two files.
             err = i2cFileData.NextFile(TransferNr);
+            switchFile = false;
          }
 
          return err;
@@ -125,7 +126,7 @@ namespace LogStormStudio.Decoders.I2C
       {
          int err = 0;
 
-         TransferDone();
+         err = TransferDone();
 
          return err;
       }

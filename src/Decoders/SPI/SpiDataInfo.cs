@@ -91,6 +91,7 @@ namespace LogStormStudio.Decoders.SPI
                     // and only the last result is returned.
                     res = spiFileData.NextFile(TransferNr);
                 }
+                switchFile = false;
             }
 
             return res;
@@ -100,8 +101,7 @@ namespace LogStormStudio.Decoders.SPI
         {
             int res = 0;
 
-            // The result of TransferDone is discarded, so Done always returns 0.
-            TransferDone();
+            res = TransferDone();
 
             return res;
         }
