@@ -77,7 +77,7 @@ namespace LogStormStudio.Decoders.I2C
          {
             csv = new StreamWriter(csvFilePath);
          }
-         catch (IOException e)
+         catch (Exception e)
          {
             MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             err = unchecked((Int32)(0x8005100E));

@@ -124,11 +124,10 @@ namespace LogStormStudio.Decoders.SPI
                 // Open and create CSV file
                 csv = new StreamWriter(csvFilePath);
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                // The message box is shown here, and the caller only gets this code. Only
-                // IOException is turned into a code.
+                // The message box is shown here, and the caller only gets this code.
                 rc = unchecked((int)0x80052010);
             }
 
