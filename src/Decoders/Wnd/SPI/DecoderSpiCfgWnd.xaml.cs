@@ -151,6 +151,7 @@ namespace LogStormStudio.Decoders.Wnd.SPI
                     break;
             }
 
+            serialNrSelectTextBox.Text = "";
             for (int i = 0; i < serialLinesProbeNrs.Count; i++)
             {
                 serialNrSelectTextBox.Text += serialLinesProbeNrs[i].ToString();
@@ -173,6 +174,7 @@ namespace LogStormStudio.Decoders.Wnd.SPI
 
             slaveSelectCheckBox.IsChecked = slaveSelectEnable;
 
+            slaveNrSelectTextBox.Text = "";
             for (int i = 0; i < slaveSelectProbeNrs.Count; i++)
             {
                 slaveNrSelectTextBox.Text += slaveSelectProbeNrs[i].ToString();
@@ -310,14 +312,14 @@ namespace LogStormStudio.Decoders.Wnd.SPI
             }
 
             // The slave select lines are parsed and range-checked whether or not this box is
-            // checked. An empty slave select field therefore stops the dialog from saving in every
-            // framing mode.
+            // checked, but an empty field is an error only when slave select is used; otherwise it
+            // gives an empty list.
             slaveSelectEnable = slaveSelectCheckBox.IsChecked == true;
             try
             {
                 switch (ValidCharacters(slaveNrSelectTextBox.Text, true))
                 {
-                    case -3:
+                    case -3 when slaveSelectEnable:
                         EmptyProbesErrorMessage(slaveSelectCheckBox.Content.ToString());
                         return -1;
                     case -1:
@@ -452,7 +454,7 @@ namespace LogStormStudio.Decoders.Wnd.SPI
         /// </summary>
         private int ValidCharacters(string str, bool allowComma)
         {
-            if (str == "")
+            if (str.Trim(',', ' ') == "")
             {
                 return -3;
             }
