@@ -39,7 +39,7 @@ namespace LogStormStudio.Ctrl.Report
         private DefinedDecoder decoder = null;
         private string datFileDir = "";
         private string projectName = "";
-        private uint samplesPerDataFile;
+        private ulong samplesPerDataFile;
         private string scope = "";
         private uint firstSample;
         private uint lastSample;
@@ -80,7 +80,7 @@ namespace LogStormStudio.Ctrl.Report
             this.projectName = projectName;
         }
 
-        public void SetSamplesPerDataFile(uint samplesPerDataFile)
+        public void SetSamplesPerDataFile(ulong samplesPerDataFile)
         {
             this.samplesPerDataFile = samplesPerDataFile;
         }
@@ -207,7 +207,11 @@ namespace LogStormStudio.Ctrl.Report
                             break;
                         }
 
-                        datFileRead.GetSample(ref datArray, out switchedFile, out lineNr);
+                        if (datFileRead.GetSample(ref datArray, out switchedFile, out lineNr) != 0)
+                        {
+                            rc = ReturnCodes.FILE_ACCESS_ERROR;
+                            break;
+                        }
                         uint raw = 0;
                         for (int b = datArray.Length - 1; b >= 0; b--)
                         {

@@ -81,7 +81,7 @@ namespace LogStormStudio.Wnd.GTKWave
                 // and 0 billions, matching the Ks, Ms and Gs labels. Example: SplitSize 4 with
                 // unit 1 gives 4000000.
                 this.writeVcdFile.SetSamplesPerDataFile(
-                    this.mainWnd.configStore.logging.SplitSize *
+                    (ulong)this.mainWnd.configStore.logging.SplitSize *
                     (this.mainWnd.configStore.logging.SplitSizeUnit == 2 ? 1000U : 1) *
                     (this.mainWnd.configStore.logging.SplitSizeUnit == 1 ? 1000000U : 1) *
                     (this.mainWnd.configStore.logging.SplitSizeUnit == 0 ? 1000000000U : 1)
