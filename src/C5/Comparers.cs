@@ -54,7 +54,7 @@ namespace C5
         public bool Equals(T item1, T item2)
         {
             if (item1 != null)
-                return item1.Equals((object)item2);
+                return item1.Equals(item2);
 
             // With item1 null, the result is true only when item2 is also null.
             return item2 == null;
