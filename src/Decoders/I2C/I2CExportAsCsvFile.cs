@@ -80,7 +80,7 @@ namespace LogStormStudio.Decoders.I2C
          catch (Exception e)
          {
             MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-            err = unchecked((Int32)(0x8005100E));
+            err = ReturnCodes.FILE_I2C_CSV_OPEN_ERROR;
          }
 
          return err;

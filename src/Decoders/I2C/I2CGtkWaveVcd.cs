@@ -605,7 +605,7 @@ namespace LogStormStudio.Decoders.I2C {
                 string str = "Failed to open the I2C transfers file.";
                 str = str + "\n\n" + e.Message;
                 MessageBox.Show(str, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                return -2147151866;
+                return ReturnCodes.FILE_I2C_TRANSFER_OPEN_ERROR;
             }
             return (0);
         }
@@ -623,7 +623,7 @@ namespace LogStormStudio.Decoders.I2C {
                 i2cTransferFileStream.Seek(offset, SeekOrigin.Begin);
             }
             catch (Exception) {
-                result = -2147151865;
+                result = ReturnCodes.FILE_I2C_TRANSFER_OFFSET_ERROR;
             }
             return result;
         }
@@ -639,7 +639,7 @@ namespace LogStormStudio.Decoders.I2C {
                 i2cTransferInfo.DecodeBytes(bytes);
             }
             catch (Exception) {
-                result = -2147151864;
+                result = ReturnCodes.FILE_I2C_TRANSFER_READ_ERROR;
             }
             return result;
         }
@@ -684,7 +684,7 @@ namespace LogStormStudio.Decoders.I2C {
                 string str = "Failed to open I2C data file.";
                 str = str + "\n\n" + e.Message;
                 MessageBox.Show(str, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                return -2147151862;
+                return ReturnCodes.FILE_I2C_DATA_OPEN_ERROR;
             }
             return (0);
         }
@@ -699,7 +699,7 @@ namespace LogStormStudio.Decoders.I2C {
                 i2cDataCacheBitIndex = 0;
             }
             catch (Exception) {
-                result = -2147151861;
+                result = ReturnCodes.FILE_I2C_DATA_OFFSET_ERROR;
             }
             return result;
         }

@@ -101,7 +101,7 @@ namespace LogStormStudio.Decoders.I2C
           }
           catch (FormatException)
           {
-            return unchecked((int)0x80051003);
+            return ReturnCodes.FILE_I2C_TRANSFER_INFO_STRING_FORMAT_ERROR;
           }
 
           fst.Read(_TmpData, 0, _TmpData.Length);
@@ -112,12 +112,12 @@ namespace LogStormStudio.Decoders.I2C
           }
           catch (FormatException)
           {
-            return unchecked((int)0x80051004);
+            return ReturnCodes.FILE_I2C_DATA_OFFSET_STRING_FORMAT_ERROR;
           }
    
           // A short read means the record lies past the end of the file.
           if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
-            return unchecked((int)0x80051008);
+            return ReturnCodes.FILE_I2C_TRANSFER_READ_ERROR;
 
           try
           {
@@ -125,7 +125,7 @@ namespace LogStormStudio.Decoders.I2C
           }
           catch (FormatException)
           {
-            return unchecked((int)0x80051005);
+            return ReturnCodes.FILE_I2C_DATA_LENGTH_STRING_FORMAT_ERROR;
           }
 
           fst.Position += _TmpData.Length;
@@ -146,7 +146,7 @@ namespace LogStormStudio.Decoders.I2C
 
           fsd.Position = _TmpDataOffset;
           if (fsd.Read(i2cTransfer.DataValue, 0, (int)_TmpDataLength) != _TmpDataLength)
-            return unchecked((int)0x8005100C);
+            return ReturnCodes.FILE_I2C_DATA_READ_ERROR;
 
           // For a 10-bit address the low address byte comes from the first data byte, if any.
           if (i2cTransfer.AddrLength == 10 && i2cTransfer.DataLength > 0)

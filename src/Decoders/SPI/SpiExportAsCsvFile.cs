@@ -128,7 +128,7 @@ namespace LogStormStudio.Decoders.SPI
             {
                 MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 // The message box is shown here, and the caller only gets this code.
-                rc = unchecked((int)0x80052010);
+                rc = ReturnCodes.FILE_SPI_CSV_OPEN_ERROR;
             }
 
             return rc;

@@ -120,7 +120,7 @@ namespace LogStormStudio.Decoders.SPI
                 }
                 catch (FormatException)
                 {
-                    return -2147147773;
+                    return ReturnCodes.FILE_SPI_SOT_OFFSET_STRING_FORMAT_ERROR;
                 }
 
                 fst.Read(_TmpData, 0, _TmpData.Length);
@@ -140,7 +140,7 @@ namespace LogStormStudio.Decoders.SPI
                 }
                 catch (FormatException)
                 {
-                    return -2147147771;
+                    return ReturnCodes.FILE_SPI_DATA_LENGTH_STRING_FORMAT_ERROR;
                 }
 
                 fst.Read(_TmpData, 0, _TmpData.Length);
@@ -150,13 +150,13 @@ namespace LogStormStudio.Decoders.SPI
                 }
                 catch (FormatException)
                 {
-                    return -2147147770;
+                    return ReturnCodes.FILE_SPI_EOT_OFFSET_STRING_FORMAT_ERROR;
                 }
 
                 // A short read means the record lies past the end of the file.
                 if (fst.Read(_TmpData, 0, _TmpData.Length) != _TmpData.Length)
                 {
-                    return -2147147766;
+                    return ReturnCodes.FILE_SPI_TRANSFER_READ_ERROR;
                 }
                 try
                 {
@@ -164,7 +164,7 @@ namespace LogStormStudio.Decoders.SPI
                 }
                 catch (FormatException)
                 {
-                    return -2147147769;
+                    return ReturnCodes.FILE_SPI_SLAVE_SELECT_STRING_FORMAT_ERROR;
                 }
 
                 spiTransfer.DataLength = _TmpDataLengthBits;
@@ -178,7 +178,7 @@ namespace LogStormStudio.Decoders.SPI
 
                 if (fsd.Read(spiTransfer.DataValue, 0, (int)(_TmpDataLengthBytes * serialLines.Count)) != spiTransfer.DataValue.Length)
                 {
-                    return -2147147762;
+                    return ReturnCodes.FILE_SPI_DATA_READ_ERROR;
                 }
 
                 MakeDataField(ref spiTransfer);
