@@ -115,7 +115,7 @@ namespace LogStormStudio.Decoders.I2C {
                         // Falling edge SCL while SDA is high -> error
                         //
                         if(currentSDA == 1 && FallingEdgeSCL()) {
-                            i2cTransferInfo.SetErrorCode(3);
+                            i2cTransferInfo.SetErrorCode(I2CErrors.I2C_ERR_UNEXPECTED_CLOCK_TRANSITION);
                             break;
                         }
 
@@ -159,7 +159,7 @@ namespace LogStormStudio.Decoders.I2C {
                             }
 
                             i2cTransferInfo.SetStop();
-                            i2cTransferInfo.SetErrorCode(2);
+                            i2cTransferInfo.SetErrorCode(I2CErrors.I2C_ERR_UNEXPECTED_STOP_CONDITION);
                             i2cTransferInfo.TransferDone();
                             i2cDataInfo.TransferDone();
                             state       = State.Idle;
@@ -385,7 +385,7 @@ namespace LogStormStudio.Decoders.I2C {
             if (lastSCL == 1 && currentSCL == 1) {
 
                 if (RisingEdgeSDA()) {
-                    i2cTransferInfo.SetErrorCode(2);
+                    i2cTransferInfo.SetErrorCode(I2CErrors.I2C_ERR_UNEXPECTED_STOP_CONDITION);
                     i2cTransferInfo.TransferDone();
                     i2cDataInfo.TransferDone(); ;
                     state = State.Idle;
@@ -395,7 +395,7 @@ namespace LogStormStudio.Decoders.I2C {
 
                 if (FallingEdgeSDA()) {
                     i2cTransferInfo.StopConditionOffset = currentOffset;
-                    i2cTransferInfo.SetErrorCode(1);
+                    i2cTransferInfo.SetErrorCode(I2CErrors.I2C_ERR_UNEXPECTED_START_CONDITION);
                     i2cTransferInfo.TransferDone();
                     i2cDataInfo.TransferDone(); 
                     state = State.Idle;
