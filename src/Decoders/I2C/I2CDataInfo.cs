@@ -75,7 +75,7 @@ namespace LogStormStudio.Decoders.I2C
 
       private byte GetByteFromCache()
       {
-         byte data = (byte)(Cache & (ushort)0xFF);
+         byte data = (byte)(Cache & 0xFF);
          Cache = (ushort)(Cache >> 8);
 
          CacheLevel -= 8;
@@ -124,11 +124,7 @@ namespace LogStormStudio.Decoders.I2C
 
       public int Done()
       {
-         int err = 0;
-
-         err = TransferDone();
-
-         return err;
+         return TransferDone();
       }
    }
 }

@@ -99,11 +99,7 @@ namespace LogStormStudio.Decoders.SPI
 
         public int Done()
         {
-            int res = 0;
-
-            res = TransferDone();
-
-            return res;
+            return TransferDone();
         }
 
         private byte SwapByte(byte data)

@@ -217,9 +217,7 @@ namespace LogStormStudio.Decoders.SPI
             }
 
             // A partial trailing record is not counted.
-            long NrOfLines = fileInfo.Length / TRANSFER_FILE_LINE_LENGTH;
-
-            return NrOfLines;
+            return fileInfo.Length / TRANSFER_FILE_LINE_LENGTH;
         }
 
         private void MakeDataField(ref SpiTransfer spiTransfer)
