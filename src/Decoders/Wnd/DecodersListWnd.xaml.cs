@@ -316,11 +316,11 @@ namespace LogStormStudio.Decoders.Wnd
 
          // The selected view index is used directly on the store list, which is valid because the
          // view is bound to that list.
-         DefinedDecoderI2C dec = (mw.configStore.definedDecodersList[decodersListView.SelectedIndex]) as DefinedDecoderI2C;
+         DefinedDecoderI2C i2cDecoder = (mw.configStore.definedDecodersList[decodersListView.SelectedIndex]) as DefinedDecoderI2C;
 
-         if (dec != null)
+         if (i2cDecoder != null)
          {
-            LogStormStudio.Wnd.I2C.I2CMainUC decoderWnd = new LogStormStudio.Wnd.I2C.I2CMainUC( ref dec );
+            LogStormStudio.Wnd.I2C.I2CMainUC decoderWnd = new LogStormStudio.Wnd.I2C.I2CMainUC( ref i2cDecoder );
             RunHistoryListItem selectedItem = (RunHistoryListItem)mw.RunHistory.runsListView.SelectedItem;
             // The run directory is the logging output directory joined with the selected run's
             // name.
@@ -331,7 +331,7 @@ namespace LogStormStudio.Decoders.Wnd
 
             LayoutAnchorable newTab = new LayoutAnchorable();
             newTab.Title = "I2C Decoder " + tabNr;
-            newTab.ToolTip = "I2C Decoder " + tabNr + " - " + dec.Name + " - " + selectedItem.Name;
+            newTab.ToolTip = "I2C Decoder " + tabNr + " - " + i2cDecoder.Name + " - " + selectedItem.Name;
             newTab.Content = decoderWnd;
             newTab.IsSelected = true;
 
@@ -344,10 +344,10 @@ namespace LogStormStudio.Decoders.Wnd
 
          else
          {
-            DefinedDecoderSPI dec2 = (mw.configStore.definedDecodersList[decodersListView.SelectedIndex]) as DefinedDecoderSPI;
-            if (dec2 != null)
+            DefinedDecoderSPI spiDecoder = (mw.configStore.definedDecodersList[decodersListView.SelectedIndex]) as DefinedDecoderSPI;
+            if (spiDecoder != null)
             {
-               LogStormStudio.Wnd.SPI.SpiMainUC decoderWnd = new LogStormStudio.Wnd.SPI.SpiMainUC(ref dec2);
+               LogStormStudio.Wnd.SPI.SpiMainUC decoderWnd = new LogStormStudio.Wnd.SPI.SpiMainUC(ref spiDecoder);
                RunHistoryListItem selectedItem = (RunHistoryListItem)mw.RunHistory.runsListView.SelectedItem;
                decoderWnd.SetRunDirName(mw.configStore.logging.OutputDir + "\\" + selectedItem.Name);
                decoderWnd.SetProjectName(mw.registry.ProjectName);
@@ -356,7 +356,7 @@ namespace LogStormStudio.Decoders.Wnd
 
                LayoutAnchorable newTab = new LayoutAnchorable();
                newTab.Title = "SPI Decoder " + tabNr;
-               newTab.ToolTip = "SPI Decoder " + tabNr + " - " + dec2.Name + " - " + selectedItem.Name;
+               newTab.ToolTip = "SPI Decoder " + tabNr + " - " + spiDecoder.Name + " - " + selectedItem.Name;
                newTab.Content = decoderWnd;
                newTab.IsSelected = true;
 
