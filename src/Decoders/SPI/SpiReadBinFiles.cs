@@ -261,7 +261,7 @@ namespace LogStormStudio.Decoders.SPI
             /* Make slave select 'nice' string, and also collect the actual values */
             if (slaveSelectLinesEnable)
             {
-                for (int name = 0; name < slaveSelectLines.Count; name++)
+                for (int line = 0; line < slaveSelectLines.Count; line++)
                 {
                     // Bit n of the mask maps to slaveSelectLines[n], starting from the lowest bit.
                     if ((slaveSelectBits & 1) != 0)
@@ -271,12 +271,12 @@ namespace LogStormStudio.Decoders.SPI
                             txtSlaveSelect += "; ";
                         }
 
-                        txtSerialLineName = FindSerialLineName(slaveSelectLines[name]);
+                        txtSerialLineName = FindSerialLineName(slaveSelectLines[line]);
 
                         if (txtSerialLineName == "")
                         {
                             // Falls back to the probe number when no group contains that probe.
-                            txtSerialLineName = "probe_" + slaveSelectLines[name];
+                            txtSerialLineName = "probe_" + slaveSelectLines[line];
                         }
 
                         txtSlaveSelect += txtSerialLineName;
