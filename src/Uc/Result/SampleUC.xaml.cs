@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace LogStormStudio.Uc.Result
 {
    /// <summary>
-   /// Interaction logic for sampleUC.cs
+   /// Interaction logic for SampleUC.xaml
    /// </summary>
    public partial class SampleUC : System.Windows.Controls.UserControl
    {
