@@ -144,7 +144,7 @@ namespace LogStormStudio.Uc.ConfigGroups
 
             ListView listView = (ListView)sender;
             TextBox textBox = (TextBox)e.OriginalSource;
-            DependencyObject obj = (DependencyObject)textBox;
+            DependencyObject obj = textBox;
 
             while (obj != null && !(obj is ListViewItem))
                 obj = System.Windows.Media.VisualTreeHelper.GetParent(obj);

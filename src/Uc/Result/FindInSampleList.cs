@@ -227,7 +227,7 @@ namespace LogStormStudio.Uc.Result
 						return childOfChild;
 				}
 			}
-			return (childItem)(object)null;
+			return null;
 		}
 	}
 }

@@ -327,7 +327,7 @@ namespace LogStormStudio.Uc.Result
             uint nrProbes = GetNrProbes(probes);
             // Rounds up to whole nibbles: 5 to 8 probes give 2 digits, and no probes give an empty
             // string apart from any prefix.
-            uint nrNibbles = (uint)(nrProbes + 3) / 4;
+            uint nrNibbles = (nrProbes + 3) / 4;
             uint holdValue = FilterValue(value, probes);
 
             for (int i = 0; i < nrNibbles; i++)

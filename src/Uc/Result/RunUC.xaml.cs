@@ -72,11 +72,11 @@ namespace LogStormStudio.Uc.Result
             lineNr = mw.mainCtrl.GetSampleOffsetInFile(lineNr);
 
             ScrollViewer scrollViewer1 = FindVisualChild<ScrollViewer>(sampleListView);
-            scrollViewer1.ScrollToVerticalOffset((double)(lineNr-1));
+            scrollViewer1.ScrollToVerticalOffset(lineNr-1);
 
             // Both sample views are scrolled to the same row so they stay aligned.
             ScrollViewer scrollViewer2 = FindVisualChild<ScrollViewer>(groupListView);
-            scrollViewer2.ScrollToVerticalOffset((double)(lineNr-1));
+            scrollViewer2.ScrollToVerticalOffset(lineNr-1);
 
         }
 

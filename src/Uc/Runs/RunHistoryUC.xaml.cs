@@ -386,7 +386,7 @@ namespace LogStormStudio.Uc.Runs
                 if (mw.decoderWndMgmt.IsHistoryItemUsed((RunHistoryListItem)itemList[i]))
                     usedList.Add(itemList[i]);
 
-            return (IList)usedList;
+            return usedList;
         }
 
         private bool DeleteUsedItems(ref IList itemList)
