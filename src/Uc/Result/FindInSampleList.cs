@@ -26,7 +26,7 @@ namespace LogStormStudio.Uc.Result
 		/// </summary>
 		public int Find(String property, String value, FindCfgStruct findCfg)
 		{
-			int spURnr;
+			int rowNr;
 			int offset;
 
 			if (listView.Items.Count == 0)
@@ -34,20 +34,20 @@ namespace LogStormStudio.Uc.Result
 				return -1;
 			}
 			// we don't know what kind of samples we have in listbox, so this check might be necessary
-			var spUsample = listView.Items[0] as Sample;
-			if (spUsample == null)
+			var firstSample = listView.Items[0] as Sample;
+			if (firstSample == null)
 			{
 				return -1;
 			}
 			// we don't know what kind of samples we have in listbox, so this check might be necessary
-			var spSample = listView.SelectedItem as Sample;
-			if (spSample == null)
+			var selectedSample = listView.SelectedItem as Sample;
+			if (selectedSample == null)
 			{
 				return -1;
 			}
 			// The index of the selection comes from sample numbers, which assumes the list holds
 			// consecutive samples from Items[0]; a gap makes the offset wrong.
-			offset = (int)(spSample.SampleNr - spUsample.SampleNr);
+			offset = (int)(selectedSample.SampleNr - firstSample.SampleNr);
 			if (offset < 0)
 			{
 				return -1;
@@ -56,9 +56,9 @@ namespace LogStormStudio.Uc.Result
 			{
 				if (offset > 0)
 				{
-					for (spURnr = offset-1; spURnr >= 0; spURnr--)
+					for (rowNr = offset-1; rowNr >= 0; rowNr--)
 					{
-						if (PropertyMatch(spURnr, property, value, findCfg))
+						if (PropertyMatch(rowNr, property, value, findCfg))
 						{
 							return 0;
 						}
@@ -68,9 +68,9 @@ namespace LogStormStudio.Uc.Result
 				// item is also checked.
 				if (findCfg.WrapAround)
 				{
-					for (spURnr = listView.Items.Count - 1; spURnr >= offset; spURnr--)
+					for (rowNr = listView.Items.Count - 1; rowNr >= offset; rowNr--)
 					{
-						if (PropertyMatch(spURnr, property, value, findCfg))
+						if (PropertyMatch(rowNr, property, value, findCfg))
 						{
 							return 0;
 						}
@@ -81,9 +81,9 @@ namespace LogStormStudio.Uc.Result
 			{
 				if (offset < listView.Items.Count)
 				{
-					for (spURnr = offset+1; spURnr < listView.Items.Count; spURnr++)
+					for (rowNr = offset+1; rowNr < listView.Items.Count; rowNr++)
 					{
-						if (PropertyMatch(spURnr, property, value, findCfg))
+						if (PropertyMatch(rowNr, property, value, findCfg))
 						{
 							return 0;
 						}
@@ -92,9 +92,9 @@ namespace LogStormStudio.Uc.Result
 				// Wrapping down starts again at index 0 and includes the selected item.
 				if (findCfg.WrapAround)
 				{
-					for (spURnr = 0; spURnr <= offset; spURnr++)
+					for (rowNr = 0; rowNr <= offset; rowNr++)
 					{
-						if (PropertyMatch(spURnr, property, value, findCfg))
+						if (PropertyMatch(rowNr, property, value, findCfg))
 						{
 							return 0;
 						}
