@@ -61,8 +61,8 @@ namespace LogStormStudio.Uc.Result {
             ScrollViewer scrollViewer = FindVisualChild<ScrollViewer>(sampleListView);
             // The scroll offset counts rows from 0, while line numbers start at 1.
             scrollViewer.ScrollToVerticalOffset(lineNr-1);
-            ScrollViewer scrollViewer2 = FindVisualChild<ScrollViewer>(filteredSampleListView);
-            scrollViewer2.ScrollToVerticalOffset(lineNr-1);
+            ScrollViewer filteredSampleScrollViewer = FindVisualChild<ScrollViewer>(filteredSampleListView);
+            filteredSampleScrollViewer.ScrollToVerticalOffset(lineNr-1);
         }
 
         #region overflowListView_PreviewMouseDown

@@ -71,12 +71,12 @@ namespace LogStormStudio.Uc.Result
             ulong lineNr = selectedRun.LineNr;
             lineNr = mw.mainCtrl.GetSampleOffsetInFile(lineNr);
 
-            ScrollViewer scrollViewer1 = FindVisualChild<ScrollViewer>(sampleListView);
-            scrollViewer1.ScrollToVerticalOffset(lineNr-1);
+            ScrollViewer sampleScrollViewer = FindVisualChild<ScrollViewer>(sampleListView);
+            sampleScrollViewer.ScrollToVerticalOffset(lineNr-1);
 
             // Both sample views are scrolled to the same row so they stay aligned.
-            ScrollViewer scrollViewer2 = FindVisualChild<ScrollViewer>(groupListView);
-            scrollViewer2.ScrollToVerticalOffset(lineNr-1);
+            ScrollViewer groupScrollViewer = FindVisualChild<ScrollViewer>(groupListView);
+            groupScrollViewer.ScrollToVerticalOffset(lineNr-1);
 
         }
 
