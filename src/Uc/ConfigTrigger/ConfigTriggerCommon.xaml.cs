@@ -3,6 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
+using LogStormStudio.Ctrl.Configuration;
+
 namespace LogStormStudio.Uc.ConfigTrigger {
     public partial class ConfigTriggerCommon : UserControl {
 
@@ -17,17 +19,17 @@ namespace LogStormStudio.Uc.ConfigTrigger {
             #region Handling of triggerType Events
             // Only trigger type 1 enables the sample count; disabled controls are shown at half
             // opacity.
-            numberOfSamplesTextBox.IsEnabled = (triggerTypeComboBox.SelectedIndex == 1) ? true : false;
-            numberOfSamplesTextBox.Opacity = (triggerTypeComboBox.SelectedIndex == 1) ? 1 : 0.5;
-            numberOfSamplesLabel.IsEnabled = (triggerTypeComboBox.SelectedIndex == 1) ? true : false;
-            numberOfSamplesLabel.Opacity = (triggerTypeComboBox.SelectedIndex == 1) ? 1 : 0.5;
-            mainWnd.ConfigTrigger.configTriggerLabelCommon.nrOfSamplesLabel.IsEnabled = (triggerTypeComboBox.SelectedIndex == 1) ? true : false;
-            mainWnd.ConfigTrigger.configTriggerLabelCommon.nrOfSamplesLabel.Opacity = (triggerTypeComboBox.SelectedIndex == 1) ? 1 : 0.5;  
+            numberOfSamplesTextBox.IsEnabled = (triggerTypeComboBox.SelectedIndex == TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES) ? true : false;
+            numberOfSamplesTextBox.Opacity = (triggerTypeComboBox.SelectedIndex == TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES) ? 1 : 0.5;
+            numberOfSamplesLabel.IsEnabled = (triggerTypeComboBox.SelectedIndex == TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES) ? true : false;
+            numberOfSamplesLabel.Opacity = (triggerTypeComboBox.SelectedIndex == TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES) ? 1 : 0.5;
+            mainWnd.ConfigTrigger.configTriggerLabelCommon.nrOfSamplesLabel.IsEnabled = (triggerTypeComboBox.SelectedIndex == TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES) ? true : false;
+            mainWnd.ConfigTrigger.configTriggerLabelCommon.nrOfSamplesLabel.Opacity = (triggerTypeComboBox.SelectedIndex == TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES) ? 1 : 0.5;  
             #endregion
 
             // Trigger type 0 means stopped, and the stop button and its state are kept in step
             // with that.
-            bool stopped = (triggerTypeComboBox.SelectedIndex == 0) ? true : false;
+            bool stopped = (triggerTypeComboBox.SelectedIndex == TriggerCommon.TRIGGER_TYPE_WHILE_VALID) ? true : false;
             mainWnd.ConfigTrigger.stopButton.IsChecked = stopped;
             mainWnd.ConfigTrigger.StopChecked(stopped);
         }
