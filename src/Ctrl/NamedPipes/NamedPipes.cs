@@ -68,7 +68,7 @@ namespace LogStormStudio.Ctrl.NamedPipes
             catch (System.IO.IOException)
             {
                 // An IO failure is reported as 0x80030004 instead of being thrown.
-                return unchecked((int)0x80030004);
+                return ReturnCodes.PIPE_TX_ERR;
             }
 
             return 0;
@@ -86,7 +86,7 @@ namespace LogStormStudio.Ctrl.NamedPipes
             }
             catch (System.Exception)
             {
-                return unchecked((int)0x80030005);
+                return ReturnCodes.PIPE_RX_ERR;
             }
 
             return 0;
@@ -100,13 +100,13 @@ namespace LogStormStudio.Ctrl.NamedPipes
             // reopening.
             if (pipeGuiToApp != null)
             {
-                return unchecked((int)0x80030001);
+                return ReturnCodes.PIPE_ALREADY_OPEN;
             }
 
 
             if (pipeAppToGui != null)
             {
-                return unchecked((int)0x80030001);
+                return ReturnCodes.PIPE_ALREADY_OPEN;
             }
 
 
@@ -123,7 +123,7 @@ namespace LogStormStudio.Ctrl.NamedPipes
             {
                 pipeGuiToApp.Close();
                 pipeGuiToApp = null;
-                return unchecked((int)0x80030002);
+                return ReturnCodes.PIPE_CONNECTION_TIMEOUT;
             }
 
 
@@ -140,7 +140,7 @@ namespace LogStormStudio.Ctrl.NamedPipes
                 // before another Init.
                 pipeAppToGui.Close();
                 pipeAppToGui = null;
-                return unchecked((int)0x80030002);
+                return ReturnCodes.PIPE_CONNECTION_TIMEOUT;
             }
 
             // The writer and reader exist only after both pipes have connected.

@@ -112,7 +112,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
                         }
                         catch (System.FormatException)
                         {
-                            return -2147348477;
+                            return ReturnCodes.FILE_OVERFLOW_LINE_NR_STRING_FORMAT_ERROR;
                         }
 
                         try
@@ -121,7 +121,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
                         }
                         catch (System.FormatException)
                         {
-                            return -2147348476;
+                            return ReturnCodes.FILE_OVERFLOW_OVERFLOW_NR_STRING_FORMAT_ERROR;
                         }
 
                         //only add if not in the dictionary, other case a thread can update dictionary and give duplication keys values
@@ -136,7 +136,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
             }
             catch (System.IO.IOException)
             {
-                return -2147348479;
+                return ReturnCodes.FILE_OVERFLOW_ACCESS_ERROR;
             }
 
             return err;

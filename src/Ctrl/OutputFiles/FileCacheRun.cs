@@ -126,7 +126,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
                         }
                         catch (FormatException)
                         {
-                            return -2147352573;
+                            return ReturnCodes.FILE_RUN_LINE_NR_STRING_FORMAT_ERROR;
                         }
                         try
                         {
@@ -134,7 +134,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
                         }
                         catch (FormatException)
                         {
-                            return -2147352572;
+                            return ReturnCodes.FILE_RUN_RUN_NR_STRING_FORMAT_ERROR;
                         }
                         RunInfo rTmp = new RunInfo();
                         rTmp = rData;
@@ -152,7 +152,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
             {
                 // A file that cannot be opened or read returns this code and leaves the cache with
                 // only the lines added before the failure.
-                return -2147352575;
+                return ReturnCodes.FILE_RUN_ACCESS_ERROR;
             }
             return err;
         }

@@ -117,7 +117,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
 			}
 			catch (IOException)
 			{
-				return unchecked ((int)0x80010001);
+				return ReturnCodes.FILE_SAMPLE_ACCESS_ERROR;
 			}
 
 			return rc;

@@ -54,7 +54,7 @@ namespace LogStormStudio.Ctrl.NamedPipes.MsgDisp
             {
                 // A buffer too short to hold the ID stops the read loop.
                 AppExit = true;
-                return -2147287033;
+                return ReturnCodes.PIPE_RX_EMPTY_MSG;
             }
             MsgId = (byte)((uint)MsgId & 0xff);
 
@@ -94,7 +94,7 @@ namespace LogStormStudio.Ctrl.NamedPipes.MsgDisp
 
                 default:
                     // An unknown ID returns a non-zero code, which also ends ReadMsg.
-                    ret = -2147287034; 
+                    ret = ReturnCodes.PIPE_RX_INVALID_MSGID; 
                     break;
             }
 
