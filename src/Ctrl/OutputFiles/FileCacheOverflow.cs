@@ -126,7 +126,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
 
                         //only add if not in the dictionary, other case a thread can update dictionary and give duplication keys values
                         OverflowInfo fileInfoTmp = new OverflowInfo();
-                        fileInfoTmp = (OverflowInfo)overflowInfo;
+                        fileInfoTmp = overflowInfo;
                         if (!this.FindValue(i, out fileInfoTmp))
                             this.Add(i, overflowInfo);
                     }

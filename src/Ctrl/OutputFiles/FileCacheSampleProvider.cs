@@ -45,7 +45,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
       }
 
 
-      return (System.Collections.Generic.IList<Sample>)samples;
+      return samples;
     }
 
     private Sample MakeSample(ref SampleInfo sampleInfo)

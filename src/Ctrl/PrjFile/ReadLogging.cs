@@ -112,13 +112,13 @@ namespace LogStormStudio.Ctrl.PrjFile
 			{
 				case "Duration":
 		            // "Duration" enables logging. Any unrecognised text disables it.
-		            configStore.logging.LoggingType = (uint)Logging.LOG_TYPE_FIXED_DURATION;
+		            configStore.logging.LoggingType = Logging.LOG_TYPE_FIXED_DURATION;
 					break;
 				case "Stopped":
-					configStore.logging.LoggingType = (uint)Logging.LOG_TYPE_TILL_STOPPED;
+					configStore.logging.LoggingType = Logging.LOG_TYPE_TILL_STOPPED;
 					break;
 				default:
-					configStore.logging.LoggingType = (uint)Logging.LOG_TYPE_NR_OF_TRIGGERS;
+					configStore.logging.LoggingType = Logging.LOG_TYPE_NR_OF_TRIGGERS;
                     break;
 			}
             return 0;
@@ -142,16 +142,16 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch(ReadSupport.values[1].Data)
 			{
 				case "Kt":
-		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_KSAMPLES;
+		            configStore.logging.TriggersUnit = Logging.TRIGGERS_UNIT_KSAMPLES;
 					break;
 				case "Mt":
-		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_MSAMPLES;
+		            configStore.logging.TriggersUnit = Logging.TRIGGERS_UNIT_MSAMPLES;
 					break;
 				case "Gt":
-		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_GSAMPLES;
+		            configStore.logging.TriggersUnit = Logging.TRIGGERS_UNIT_GSAMPLES;
 					break;
 				default:
-		            configStore.logging.TriggersUnit = (uint)Logging.TRIGGERS_UNIT_SAMPLES;
+		            configStore.logging.TriggersUnit = Logging.TRIGGERS_UNIT_SAMPLES;
                     break;
 			}
             return 0;
@@ -172,16 +172,16 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch(ReadSupport.values[1].Data)
 			{
 				case "m":
-		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_MINUTES;
+		            configStore.logging.DurationUnit = Logging.DURATION_UNIT_MINUTES;
 					break;
 				case "h":
-		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_HOURS;
+		            configStore.logging.DurationUnit = Logging.DURATION_UNIT_HOURS;
 					break;
 				case "d":
-		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_DAYS;
+		            configStore.logging.DurationUnit = Logging.DURATION_UNIT_DAYS;
 					break;
 				default:
-		            configStore.logging.DurationUnit = (uint)Logging.DURATION_UNIT_SECONDS;
+		            configStore.logging.DurationUnit = Logging.DURATION_UNIT_SECONDS;
                     break;
 			}
             return 0;
@@ -196,12 +196,12 @@ namespace LogStormStudio.Ctrl.PrjFile
             switch(ReadSupport.values[0].Data)
 		    {
 		        case "External":
-			        configStore.logging.ClockSource = (uint)Logging.CLOCK_SOURCE_EXTERNAL;
+			        configStore.logging.ClockSource = Logging.CLOCK_SOURCE_EXTERNAL;
 			        break;
 
 		        // Anything other than "External" selects the internal clock.
 		        default:
-			        configStore.logging.ClockSource = (uint)Logging.CLOCK_SOURCE_INTERNAL;
+			        configStore.logging.ClockSource = Logging.CLOCK_SOURCE_INTERNAL;
 			        break;
 		    }
             return 0;
@@ -232,15 +232,15 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch(ReadSupport.values[1].Data)
 			{
 				case "Ks":
-		            configStore.logging.SplitSizeUnit = (uint)Logging.SPLIT_SIZE_UNIT_KSAMPLES;
+		            configStore.logging.SplitSizeUnit = Logging.SPLIT_SIZE_UNIT_KSAMPLES;
 					break;
 				case "Gs":
-		            configStore.logging.SplitSizeUnit = (uint)Logging.SPLIT_SIZE_UNIT_GSAMPLES;
+		            configStore.logging.SplitSizeUnit = Logging.SPLIT_SIZE_UNIT_GSAMPLES;
 					break;
 				default:
 		            // Unlike the other unit fields, unrecognised text, "Ms" included, defaults to
 		            // M rather than NONE.
-		            configStore.logging.SplitSizeUnit = (uint)Logging.SPLIT_SIZE_UNIT_MSAMPLES;
+		            configStore.logging.SplitSizeUnit = Logging.SPLIT_SIZE_UNIT_MSAMPLES;
                     break;
 			}
             return 0;

@@ -9,10 +9,10 @@ namespace LogStormStudio.Ctrl.PrjFile
         {
             switch (mask)
             {
-                case (uint)Configuration.TriggerPattern.MASK_AND:
+                case Configuration.TriggerPattern.MASK_AND:
                     return "AND";
 
-                case (uint)Configuration.TriggerPattern.MASK_OR:
+                case Configuration.TriggerPattern.MASK_OR:
                     return "OR";
 
                 default:
@@ -32,27 +32,27 @@ namespace LogStormStudio.Ctrl.PrjFile
             {
                 switch (sensitivity[i])
                 {
-                    case (uint)Configuration.TriggerPattern.SENSITIVITY_DONT_CARE:
+                    case Configuration.TriggerPattern.SENSITIVITY_DONT_CARE:
                         sensitivityString += "X";
                         break;
 
-                    case (uint)Configuration.TriggerPattern.SENSITIVITY_RISING:
+                    case Configuration.TriggerPattern.SENSITIVITY_RISING:
                         sensitivityString += "R";
                         break;
 
-                    case (uint)Configuration.TriggerPattern.SENSITIVITY_FALLING:
+                    case Configuration.TriggerPattern.SENSITIVITY_FALLING:
                         sensitivityString += "F";
                         break;
 
-                    case (uint)Configuration.TriggerPattern.SENSITIVITY_TOGGLE:
+                    case Configuration.TriggerPattern.SENSITIVITY_TOGGLE:
                         sensitivityString += "T";
                         break;
 
-                    case (uint)Configuration.TriggerPattern.SENSITIVITY_HIGH:
+                    case Configuration.TriggerPattern.SENSITIVITY_HIGH:
                         sensitivityString += "H";
                         break;
 
-                    case (uint)Configuration.TriggerPattern.SENSITIVITY_LOW:
+                    case Configuration.TriggerPattern.SENSITIVITY_LOW:
                         sensitivityString += "L";
                         break;
 

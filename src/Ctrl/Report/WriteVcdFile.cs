@@ -268,7 +268,7 @@ namespace LogStormStudio.Ctrl.Report
                         lastRaw = raw;
                         if (this.saveSampleNumbers)
                         {
-                            changes.Append("b" + Convert.ToString((long)n, 2) + " " + SAMPLE_NUMBERS_ID + "\n");
+                            changes.Append("b" + Convert.ToString(n, 2) + " " + SAMPLE_NUMBERS_ID + "\n");
                         }
                         if (i2cGtkWaveVcd != null)
                         {

@@ -58,7 +58,7 @@ namespace LogStormStudio.Ctrl.NamedPipes.MsgDisp
         {
             for (uint i = 0; i < Len; i++)
             {
-                Dst[DstPos + (long)i] = Src[SrcPos + (long)i];
+                Dst[DstPos + i] = Src[SrcPos + i];
             }
         }
     }
