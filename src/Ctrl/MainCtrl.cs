@@ -287,9 +287,9 @@ namespace LogStormStudio.Ctrl
 
       switch (mw.configStore.logging.SplitSizeUnit)
       {
-        case (2): { fileSize = fileSize * 1000; break; }
-        case (1): { fileSize = fileSize * 1000000; break; }
-        case (0): { fileSize = fileSize * 1000000000; break; }
+        case Configuration.Logging.SPLIT_SIZE_UNIT_KSAMPLES: { fileSize = fileSize * 1000; break; }
+        case Configuration.Logging.SPLIT_SIZE_UNIT_MSAMPLES: { fileSize = fileSize * 1000000; break; }
+        case Configuration.Logging.SPLIT_SIZE_UNIT_GSAMPLES: { fileSize = fileSize * 1000000000; break; }
       }
       return fileSize;
     }

@@ -63,7 +63,7 @@ namespace LogStormStudio.Ctrl.Configuration
         public void Reset()
         {
             Enable = false;
-            Mask = 0;
+            Mask = MASK_AND;
             // A new array through the setter notifies the bound combos; its elements are 0,
             // SENSITIVITY_DONT_CARE.
             Sensitivity = new uint[NR_OF_TRIGGERS];

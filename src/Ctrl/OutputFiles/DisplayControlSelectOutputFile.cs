@@ -71,9 +71,9 @@ namespace LogStormStudio.Ctrl.OutputFiles
             // A unit other than 0, 1 or 2 leaves the suffix empty.
             switch (splitSizeUnit)
             {
-                case 2: sizeText = "Ks"; break;
-                case 1: sizeText = "Ms"; break;
-                case 0: sizeText = "Gs"; break;
+                case Configuration.Logging.SPLIT_SIZE_UNIT_KSAMPLES: sizeText = "Ks"; break;
+                case Configuration.Logging.SPLIT_SIZE_UNIT_MSAMPLES: sizeText = "Ms"; break;
+                case Configuration.Logging.SPLIT_SIZE_UNIT_GSAMPLES: sizeText = "Gs"; break;
             }
 
             // Example: splitSize 4, unit 1, fileNr 2 gives "8Ms+1 to 12Ms". File 0 gives "1 to

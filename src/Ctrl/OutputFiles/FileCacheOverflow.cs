@@ -80,7 +80,7 @@ namespace LogStormStudio.Ctrl.OutputFiles
             int readLines = Convert.ToInt32(endLine - startLine + 1);
             // Each record takes 10 bytes on disk: a 4-byte line number followed by 6 bytes of
             // overflow count.
-            long startPos = startLine * 10;
+            long startPos = startLine * FILE_LINE_LENGTH;
 
             try
             {

@@ -43,10 +43,10 @@ namespace LogStormStudio.Ctrl.PrjFile
 			{
 				// "AND" becomes 0 and "OR" becomes 1.
 				case "AND":
-					mask = 0;
+					mask = Configuration.TriggerPattern.MASK_AND;
 					break;
 				case "OR":
-					mask = 1;
+					mask = Configuration.TriggerPattern.MASK_OR;
 					break;
 				default:
 					break;
@@ -72,22 +72,22 @@ namespace LogStormStudio.Ctrl.PrjFile
 				switch (values[0].Data[i])
 				{
 					case 'X':
-						sens = 0;
+						sens = Configuration.TriggerPattern.SENSITIVITY_DONT_CARE;
 						break;
 					case 'R':
-						sens = 1;
+						sens = Configuration.TriggerPattern.SENSITIVITY_RISING;
 						break;
 					case 'F':
-						sens = 2;
+						sens = Configuration.TriggerPattern.SENSITIVITY_FALLING;
 						break;
 					case 'T':
-						sens = 3;
+						sens = Configuration.TriggerPattern.SENSITIVITY_TOGGLE;
 						break;
 					case 'H':
-						sens = 4;
+						sens = Configuration.TriggerPattern.SENSITIVITY_HIGH;
 						break;
 					case 'L':
-						sens = 5;
+						sens = Configuration.TriggerPattern.SENSITIVITY_LOW;
 						break;
 					default:
 						break;

@@ -48,10 +48,10 @@ namespace LogStormStudio.Ctrl.PrjFile
 			switch (values[0].Data)
 			{
 				case "WhileValid":
-					configStore.trigger.triggerCommon.TriggerType = 0;
+					configStore.trigger.triggerCommon.TriggerType = Configuration.TriggerCommon.TRIGGER_TYPE_WHILE_VALID;
 					break;
 				case "NrOfSamples":
-					configStore.trigger.triggerCommon.TriggerType = 1;
+					configStore.trigger.triggerCommon.TriggerType = Configuration.TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES;
 					break;
 				default:
 					break;

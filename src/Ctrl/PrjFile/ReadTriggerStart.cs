@@ -32,7 +32,7 @@ namespace LogStormStudio.Ctrl.PrjFile
                     pattern.Mask = MyMask;
                     break;
                 case "Sensitivity":
-                    MySensitivity = new uint[20];
+                    MySensitivity = new uint[TriggerPattern.NR_OF_TRIGGERS];
                     MyRes = RdSensitivity(ref MySensitivity);
                     if (MyRes != 0) break;
                     pattern.Sensitivity = MySensitivity;

@@ -30,7 +30,7 @@ namespace LogStormStudio.Ctrl.PrjFile
                     break;
                 case "Sensitivity":
                     // Pre-sized to 20 entries. Whatever RdSensitivity leaves in it is stored.
-                    MySensitivity = new uint[20];
+                    MySensitivity = new uint[TriggerPattern.NR_OF_TRIGGERS];
                     MyRes = RdSensitivity(ref MySensitivity);
                     if (MyRes != 0) break;
                     configStore.trigger.triggerPatternStop.Sensitivity = MySensitivity;

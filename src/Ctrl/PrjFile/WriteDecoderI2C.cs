@@ -27,7 +27,7 @@ namespace LogStormStudio.Ctrl.PrjFile {
 
             for(int i=0; i < configStore.definedDecodersList.Count; i++) {
                 // Decoders of type I2C
-                if(configStore.definedDecodersList[i].Type == 0) {
+                if(configStore.definedDecodersList[i].Type == (uint)LogStormStudio.Decoders.Wnd.DefinedDecoderTypes.I2C) {
                     // The Type check relies on type 0 objects being DefinedDecoderI2C. If they are
                     // not, the 'as' gives null and the Make methods would fail on decoder.
                     decoder = configStore.definedDecodersList[i] as LogStormStudio.Decoders.Wnd.I2C.DefinedDecoderI2C;
@@ -57,8 +57,8 @@ namespace LogStormStudio.Ctrl.PrjFile {
             string str  = "Type       = ";
             // Any type other than 0 or 1 writes an empty value.
             switch(decoder.Type) {
-                case 0: str += "I2C";   break;
-                case 1: str += "SPI";   break;
+                case (uint)LogStormStudio.Decoders.Wnd.DefinedDecoderTypes.I2C: str += "I2C";   break;
+                case (uint)LogStormStudio.Decoders.Wnd.DefinedDecoderTypes.SPI: str += "SPI";   break;
             }
             str += "\n";
 

@@ -41,15 +41,15 @@ namespace LogStormStudio.Ctrl.PrjFile
 		{
 			switch (format)
 			{
-				case 0:
+				case Configuration.Group.FORMAT_BINARY:
 					{
 						return "Bin";
 					}
-				case 1:
+				case Configuration.Group.FORMAT_HEXADECIMAL:
 					{
 						return "Hex";
 					}
-				case 2:
+				case Configuration.Group.FORMAT_INTEGER:
 					{
 						return "Int";
 					}

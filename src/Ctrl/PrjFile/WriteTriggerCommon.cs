@@ -37,8 +37,8 @@ namespace LogStormStudio.Ctrl.PrjFile
 		{
 			switch(type)
 			{
-				case (0):	return "WhileValid";
-				case (1):	return "NrOfSamples";
+				case Configuration.TriggerCommon.TRIGGER_TYPE_WHILE_VALID:	return "WhileValid";
+				case Configuration.TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES:	return "NrOfSamples";
 				default:	return "";
 			}
 		}

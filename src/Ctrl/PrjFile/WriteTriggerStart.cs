@@ -40,11 +40,11 @@ namespace LogStormStudio.Ctrl.PrjFile
 		{
 			switch (type)
 			{
-				case 0:
+				case Configuration.TriggerCommon.TRIGGER_TYPE_WHILE_VALID:
 					{
 						return "WhileValid";
 					}
-				case 1:
+				case Configuration.TriggerCommon.TRIGGER_TYPE_NR_OF_SAMPLES:
 					{
 						return "NrOfSamples";
 					}
