@@ -547,8 +547,7 @@ namespace LogStormStudio.Ctrl
       {
         LogStormStudio.Wnd.Search.FindInGroups findInGroups = new LogStormStudio.Wnd.Search.FindInGroups();
         findInGroups.SetFile(sampleFile, ref groupUC.filteredSamplesListView);
-        int noRes = findInGroups.Find(value, property, findCfg.SearchUp, findCfg.MatchWholeWord, findCfg.WrapAround);
-        return noRes;
+        return findInGroups.Find(value, property, findCfg.SearchUp, findCfg.MatchWholeWord, findCfg.WrapAround);
       }
 
       return -1;

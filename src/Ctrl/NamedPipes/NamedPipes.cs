@@ -19,11 +19,7 @@ namespace LogStormStudio.Ctrl.NamedPipes
         /// </summary>
         public int Init(uint Ticks)
         {
-            int err = 0;
-
-            err = OpenClient(Ticks);
-
-            return err;
+            return OpenClient(Ticks);
         }
 
         //------------------------------------

@@ -228,9 +228,7 @@ namespace LogStormStudio.Ctrl.PrjFile
 
             if ((idx = FileName.LastIndexOf(".")) > FileName.LastIndexOf("\\"))
             {
-                string tmp = FileName.Substring(0, idx);
-
-                return tmp;
+                return FileName.Substring(0, idx);
             }
 
             return FileName;
@@ -243,9 +241,7 @@ namespace LogStormStudio.Ctrl.PrjFile
             // With no backslash the whole string is returned unchanged.
             if ((idx = FileName.LastIndexOf("\\")) >= 0)
             {
-                string tmp = FileName.Substring(0, idx);
-
-                return tmp;
+                return FileName.Substring(0, idx);
             }
 
             return FileName;
