@@ -34,18 +34,18 @@ namespace LogStormStudio.Ctrl.OutputFiles
 		public void Invalidate() 
         {
             MainWnd mw = (MainWnd)Application.Current.MainWindow;
-            uint s = mw.configStore.logging.SplitSize;
-            uint su = mw.configStore.logging.SplitSizeUnit;
+            uint newSplitSize = mw.configStore.logging.SplitSize;
+            uint newSplitSizeUnit = mw.configStore.logging.SplitSizeUnit;
 
             // A changed split size or unit makes every existing entry text wrong, so the list is
             // rebuilt from scratch. Otherwise existing entries are kept.
-            if (splitSize != s || splitSizeUnit != su)
+            if (splitSize != newSplitSize || splitSizeUnit != newSplitSizeUnit)
             {
                 Clear();
             }
 
-            splitSize = s;
-            splitSizeUnit = su;
+            splitSize = newSplitSize;
+            splitSizeUnit = newSplitSizeUnit;
 
             // Starting at the current item count appends only files added since the last call.
             for (int i = selectOutputFileUC.selectOutputFileComboBox.Items.Count; i < displayControlStatus.GetNrOutputFiles(); i++)

@@ -26,11 +26,11 @@ namespace LogStormStudio.Ctrl.OutputFiles
             this.fileNameOverflow = fileNameOverflow;
         }
 
-        public int GetLine(long lineNr, out OverflowInfo OverflowInfo)
+        public int GetLine(long lineNr, out OverflowInfo overflowInfo)
         {
             int err = 0;
 
-            if (this.FindValue(lineNr, out OverflowInfo))
+            if (this.FindValue(lineNr, out overflowInfo))
                 return err;
 
             err = LoadCache(lineNr);
@@ -38,8 +38,8 @@ namespace LogStormStudio.Ctrl.OutputFiles
                 return err;
 
             // When the line is beyond the end of the file, the lookup finds nothing and
-            // OverflowInfo stays null even though 0 is returned.
-            this.FindValue(lineNr, out OverflowInfo);
+            // overflowInfo stays null even though 0 is returned.
+            this.FindValue(lineNr, out overflowInfo);
 
             return err;
         }
@@ -125,9 +125,9 @@ namespace LogStormStudio.Ctrl.OutputFiles
                         }
 
                         //only add if not in the dictionary, other case a thread can update dictionary and give duplication keys values
-                        OverflowInfo fileInfoTmp = new OverflowInfo();
-                        fileInfoTmp = overflowInfo;
-                        if (!this.FindValue(i, out fileInfoTmp))
+                        OverflowInfo cachedOverflowInfo = new OverflowInfo();
+                        cachedOverflowInfo = overflowInfo;
+                        if (!this.FindValue(i, out cachedOverflowInfo))
                             this.Add(i, overflowInfo);
                     }
 

@@ -136,11 +136,11 @@ namespace LogStormStudio.Ctrl.OutputFiles
                         {
                             return ReturnCodes.FILE_RUN_RUN_NR_STRING_FORMAT_ERROR;
                         }
-                        RunInfo rTmp = new RunInfo();
-                        rTmp = rData;
+                        RunInfo cachedRunInfo = new RunInfo();
+                        cachedRunInfo = rData;
                         // Lines already in the cache are kept and the freshly read copy is
                         // dropped.
-                        if (!FindValue(lineNrInFile, out rTmp))
+                        if (!FindValue(lineNrInFile, out cachedRunInfo))
                         {
                             Add(lineNrInFile, rData);
                         }

@@ -86,15 +86,15 @@ namespace LogStormStudio.Ctrl.PrjFile
 			
 			uint IntPart = 0;
 			uint DecPart = 0;
-			string str1 = ReadSupport.values[0].Data;
+			string versionStr = ReadSupport.values[0].Data;
 			
 			// Integer part goes to the upper 16 bits, decimal part to the lower 16. Example: parts
 			// 2 and 5 give 0x00020005.
-			IntPart = ReadSupport.GetIntPartFromFloat(str1);
+			IntPart = ReadSupport.GetIntPartFromFloat(versionStr);
 			IntPart <<= 16;
 			IntPart &= 0xffff0000;
 
-			DecPart = ReadSupport.GetDecPartFromFloat(str1);
+			DecPart = ReadSupport.GetDecPartFromFloat(versionStr);
 			DecPart &= 0xffff;
 
 			configStore.logging.PrjFileVersion = IntPart | DecPart;
