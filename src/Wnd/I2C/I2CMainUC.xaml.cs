@@ -81,13 +81,13 @@ namespace LogStormStudio.Wnd.I2C
                 if (files.Contains(transferName))
                 {
                     try { System.IO.File.Delete(transferName); }
-                    catch (Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); return -2147151863; }
+                    catch (Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); return ReturnCodes.FILE_I2C_TRANSFER_DELETE_ERROR; }
                 }
                 string dataName = runDir + "\\" + projectName + "_" + out_nr + "_" + name + "_i2cd.bin";
                 if (files.Contains(dataName))
                 {
                     try { System.IO.File.Delete(dataName); }
-                    catch (Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); return -2147151859; }
+                    catch (Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); return ReturnCodes.FILE_I2C_DATA_DELETE_ERROR; }
                 }
             }
             return 0;

@@ -95,7 +95,7 @@ namespace LogStormStudio.Wnd.I2C
         {
             if (historyUC.historyComboBox.SelectedItem == null)
             {
-                return -2147151615;
+                return ReturnCodes.I2C_MISSING_HISTORY;
             }
 
             // Contains compares exact strings, so each candidate name must start with the same
@@ -118,7 +118,7 @@ namespace LogStormStudio.Wnd.I2C
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                        return -2147151863;
+                        return ReturnCodes.FILE_I2C_TRANSFER_DELETE_ERROR;
                     }
                 }
 
@@ -134,7 +134,7 @@ namespace LogStormStudio.Wnd.I2C
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                        return -2147151859;
+                        return ReturnCodes.FILE_I2C_DATA_DELETE_ERROR;
                     }
                 }
             }

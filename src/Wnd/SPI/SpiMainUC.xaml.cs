@@ -99,7 +99,7 @@ namespace LogStormStudio.Wnd.SPI
 					catch (Exception e)
 					{
 						MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-						return unchecked((int)0x8005200B);
+						return ReturnCodes.FILE_SPI_TRANSFER_DELETE_ERROR;
 					}
 				}
 				fileName = runDir + "\\" + projectName + "_" + outputFileNr + "_" + decoderName + "_spid" + ".bin";
@@ -112,7 +112,7 @@ namespace LogStormStudio.Wnd.SPI
 					catch (Exception e)
 					{
 						MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-						return unchecked((int)0x8005200F);
+						return ReturnCodes.FILE_SPI_DATA_DELETE_ERROR;
 					}
 				}
 			}

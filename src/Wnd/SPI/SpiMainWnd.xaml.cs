@@ -76,7 +76,7 @@ namespace LogStormStudio.Wnd.SPI
 		{
 			if (historyUC.historyComboBox.SelectedItem == null)
 			{
-				return -2147151614;
+				return ReturnCodes.SPI_MISSING_HISTORY;
 			}
 			// The listing is taken once. The paths built below must match these entries exactly,
 			// since array Contains is a case-sensitive string comparison.
@@ -94,7 +94,7 @@ namespace LogStormStudio.Wnd.SPI
 					catch (Exception ex)
 					{
 						MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-						return -2147147765;
+						return ReturnCodes.FILE_SPI_TRANSFER_DELETE_ERROR;
 					}
 				}
 				fullTransferFileName = outputdirName + "\\" + runDir + "\\" + projectName + "_" + n + "_" + decName + "_spid.bin";
@@ -107,7 +107,7 @@ namespace LogStormStudio.Wnd.SPI
 					catch (Exception ex)
 					{
 						MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-						return -2147147761;
+						return ReturnCodes.FILE_SPI_DATA_DELETE_ERROR;
 					}
 				}
 			}
