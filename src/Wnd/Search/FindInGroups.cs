@@ -32,7 +32,7 @@ namespace LogStormStudio.Wnd.Search
         protected override string ExtractField(int lineNr)
         {
             // Each buffered line is 12 characters wide, so line n starts at n * 12.
-            string searchLine = new string(buffer, lineNr * 12, 12); //get a line
+            string searchLine = new string(buffer, lineNr * (int)LINE_LENGTH, (int)LINE_LENGTH); //get a line
 
             string[] strs = searchLine.Split(); //split it in value iu probe string
             if (strs.Count() > 1)
