@@ -421,7 +421,7 @@ namespace LogStormStudio.Wnd.GTKWave
 
             for(int i = 0; i < size;  ++i)
             {
-                item = (Item)this.availableGroups[0];
+                item = this.availableGroups[0];
                 this.selectedGroups.Add(item);
                 this.availableGroups.Remove(item);
             }
@@ -461,7 +461,7 @@ namespace LogStormStudio.Wnd.GTKWave
 
             for(int i = 0; i < size;  ++i)
             {
-                item = (Item)this.selectedGroups[0];
+                item = this.selectedGroups[0];
                 this.availableGroups.Add(item);
                 this.selectedGroups.Remove(item);
             }

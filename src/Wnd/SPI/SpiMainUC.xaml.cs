@@ -276,7 +276,7 @@ namespace LogStormStudio.Wnd.SPI
 			if (parent != null)
 			{
 				//get the data lines listbox
-				var container = FindVisualChild<ListBox>(parent) as ListBox;
+				var container = FindVisualChild<ListBox>(parent);
 				if (container != null)
 				{
 					int index = container.SelectedIndex;
@@ -307,7 +307,7 @@ namespace LogStormStudio.Wnd.SPI
 						return childOfChild;
 				}
 			}
-			return (childItem)(object)null;
+			return null;
 		}
 
 		/// <summary>

@@ -257,7 +257,7 @@ namespace LogStormStudio.Wnd.SPI
 			SpiTransfer slv = null;
 			if (dep != null)
 			{
-			  slv = (SpiTransfer)SpiTransfersListView.listView.ItemContainerGenerator.ItemFromContainer((ListViewItem)dep);
+			  slv = (SpiTransfer)SpiTransfersListView.listView.ItemContainerGenerator.ItemFromContainer(dep);
               this.SpiDataView.DataContext = slv;
 			}
 			else

@@ -299,7 +299,7 @@ namespace LogStormStudio.Wnd.Search {
                             nrStr = (i + 1).ToString();
 
                             if (ScanField(nrStr)) {
-                                matchIdx = (int)i;
+                                matchIdx = i;
                                 break;
                             }
                         }
