@@ -155,10 +155,10 @@ namespace LogStormStudio.Wnd.I2C
 
             for (UInt64 i = 1; i <= statusInfo.NrOutputFiles; i++)
             {
-                String fileName1 = outputdirName + @"\" + runDir + @"\" + projectName + "_" + i + "_" + name + "_i2ct.bin";
-                String fileName2 = outputdirName + @"\" + runDir + @"\" + projectName + "_" + i + "_" + name + "_i2cd.bin";
+                String transferName = outputdirName + @"\" + runDir + @"\" + projectName + "_" + i + "_" + name + "_i2ct.bin";
+                String dataName = outputdirName + @"\" + runDir + @"\" + projectName + "_" + i + "_" + name + "_i2cd.bin";
 
-                if (existing.Contains(fileName1) && existing.Contains(fileName2))
+                if (existing.Contains(transferName) && existing.Contains(dataName))
                 {
                     return false;
                 }
@@ -199,11 +199,11 @@ namespace LogStormStudio.Wnd.I2C
         {
             String runDir = historyUC.historyComboBox.SelectedItem.ToString();
 
-            int sampleRate = 1;
+            int outputFileNr = 1;
             String name = definedDecoder.Name;
 
-            transferFile = outputdirName + @"\" + runDir + @"\" + projectName + "_" + sampleRate + "_" + name + "_i2ct.bin";
-            dataFile = outputdirName + @"\" + runDir + @"\" + projectName + "_" + sampleRate + "_" + name + "_i2cd.bin";
+            transferFile = outputdirName + @"\" + runDir + @"\" + projectName + "_" + outputFileNr + "_" + name + "_i2ct.bin";
+            dataFile = outputdirName + @"\" + runDir + @"\" + projectName + "_" + outputFileNr + "_" + name + "_i2cd.bin";
         }
 
         /// <summary>
@@ -292,9 +292,9 @@ namespace LogStormStudio.Wnd.I2C
             if (obj == null)
                 return;
 
-            I2CTransfer clk = (I2CTransfer)I2CTransfersListView.listView.ItemContainerGenerator.ItemFromContainer(obj);
-            I2CDetailsUC.DataContext = clk;
-            I2CDataView.DataContext = clk;
+            I2CTransfer clicked = (I2CTransfer)I2CTransfersListView.listView.ItemContainerGenerator.ItemFromContainer(obj);
+            I2CDetailsUC.DataContext = clicked;
+            I2CDataView.DataContext = clicked;
 
         }
 

@@ -15,8 +15,8 @@ namespace LogStormStudio.Wnd.DevSel.DevSelUCConverters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            bool increment = (bool)value;
-            return (increment ? Visibility.Visible : Visibility.Hidden);
+            bool connected = (bool)value;
+            return (connected ? Visibility.Visible : Visibility.Hidden);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
