@@ -84,12 +84,12 @@ namespace LogStormStudio.Wnd.SPI
 			string decName = this.definedDecoder.Name;
 			for (UInt64 n = 1; n <= statusInfo.NrOutputFiles; n++)
 			{
-				string fullTransferFileName = outputdirName + "\\" + runDir + "\\" + projectName + "_" + n + "_" + decName + "_spit.bin";
-				if (files.Contains(fullTransferFileName))
+				string fullFileName = outputdirName + "\\" + runDir + "\\" + projectName + "_" + n + "_" + decName + "_spit.bin";
+				if (files.Contains(fullFileName))
 				{
 					try
 					{
-						File.Delete(fullTransferFileName);                
+						File.Delete(fullFileName);                
 					}
 					catch (Exception ex)
 					{
@@ -97,12 +97,12 @@ namespace LogStormStudio.Wnd.SPI
 						return ReturnCodes.FILE_SPI_TRANSFER_DELETE_ERROR;
 					}
 				}
-				fullTransferFileName = outputdirName + "\\" + runDir + "\\" + projectName + "_" + n + "_" + decName + "_spid.bin";
-				if (files.Contains(fullTransferFileName))
+				fullFileName = outputdirName + "\\" + runDir + "\\" + projectName + "_" + n + "_" + decName + "_spid.bin";
+				if (files.Contains(fullFileName))
 				{
 					try
 					{
-						File.Delete(fullTransferFileName);
+						File.Delete(fullFileName);
 					}
 					catch (Exception ex)
 					{
@@ -254,11 +254,11 @@ namespace LogStormStudio.Wnd.SPI
 				dep = VisualTreeHelper.GetParent(dep);
 			}
 
-			SpiTransfer slv = null;
+			SpiTransfer clicked = null;
 			if (dep != null)
 			{
-			  slv = (SpiTransfer)SpiTransfersListView.listView.ItemContainerGenerator.ItemFromContainer(dep);
-              this.SpiDataView.DataContext = slv;
+			  clicked = (SpiTransfer)SpiTransfersListView.listView.ItemContainerGenerator.ItemFromContainer(dep);
+              this.SpiDataView.DataContext = clicked;
 			}
 			else
 			{
@@ -271,10 +271,10 @@ namespace LogStormStudio.Wnd.SPI
 				ListBox ByteListShow = FindVisualChild<ListBox>(dep);
 				if (ByteListShow != null)
 				{
-					int y = ByteListShow.SelectedIndex;
-					if (y >= 0)
+					int index = ByteListShow.SelectedIndex;
+					if (index >= 0)
 					{
-						this.SpiDataView.SetSelectedSerialLine(y);
+						this.SpiDataView.SetSelectedSerialLine(index);
 					}
 					else
 					{
