@@ -62,9 +62,9 @@ namespace LogStormStudio.Wnd.I2C
 
 
 
-        public void SetProjectName(string dirName)
+        public void SetProjectName(string name)
         {
-            projectName = dirName;
+            projectName = name;
         }
 
 

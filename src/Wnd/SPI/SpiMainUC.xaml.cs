@@ -73,9 +73,9 @@ namespace LogStormStudio.Wnd.SPI
 			}
 		}
 
-		public void SetProjectName(String dirName)
+		public void SetProjectName(String name)
 		{
-			projectName = dirName;
+			projectName = name;
 		}
 
 		/// <summary>
