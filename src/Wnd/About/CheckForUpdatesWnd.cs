@@ -146,23 +146,23 @@ namespace LogStormStudio.Wnd.About
 		private void DecodeVersion(string line)
 		{
 			string[] subStrings = line.Split(new char[]{' ', '.'});
-			uint v_01 = StrToUInt32(subStrings[1]);
-			uint v_02 = StrToUInt32(subStrings[2]);
-			uint v_03 = StrToUInt32(subStrings[3]);
+			uint major = StrToUInt32(subStrings[1]);
+			uint minor = StrToUInt32(subStrings[2]);
+			uint patch = StrToUInt32(subStrings[3]);
 			
-			uint newValue = (v_01 << 24) | (v_02 << 16) | (v_03);
+			uint newValue = (major << 24) | (minor << 16) | (patch);
 			// The current version 1.1.17 packs to 0x01010011. The comparison holds only while
 			// minor < 256 and patch < 65536.
-			const uint curValue = ((1 << 24) | (1 << 16) | 17);
+			const uint curValue = ((Version.Major << 24) | (Version.Minor << 16) | Version.BugFix);
 			if (newValue > curValue)
 			{
 				newVersion = true;
-				newVersionStr =	v_01.ToString() + "." + v_02.ToString() + "." + v_03.ToString();
+				newVersionStr =	major.ToString() + "." + minor.ToString() + "." + patch.ToString();
 			}
 			else
 			{
 				// Must stay in step with curValue above.
-				newVersionStr = 1.ToString() + "." +  1.ToString() + "." +  17.ToString();
+				newVersionStr = Version.Major.ToString() + "." +  Version.Minor.ToString() + "." +  Version.BugFix.ToString();
 			}
 		}
 
