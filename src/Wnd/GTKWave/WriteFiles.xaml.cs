@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.ComponentModel;
+using LogStormStudio.Ctrl.Configuration;
 using LogStormStudio.Ctrl.OutputFiles;
 using LogStormStudio.Ctrl.Report;
 using System.Windows.Controls;
@@ -82,9 +83,9 @@ namespace LogStormStudio.Wnd.GTKWave
                 // unit 1 gives 4000000.
                 this.writeVcdFile.SetSamplesPerDataFile(
                     (ulong)this.mainWnd.configStore.logging.SplitSize *
-                    (this.mainWnd.configStore.logging.SplitSizeUnit == 2 ? 1000U : 1) *
-                    (this.mainWnd.configStore.logging.SplitSizeUnit == 1 ? 1000000U : 1) *
-                    (this.mainWnd.configStore.logging.SplitSizeUnit == 0 ? 1000000000U : 1)
+                    (this.mainWnd.configStore.logging.SplitSizeUnit == Logging.SPLIT_SIZE_UNIT_KSAMPLES ? 1000U : 1) *
+                    (this.mainWnd.configStore.logging.SplitSizeUnit == Logging.SPLIT_SIZE_UNIT_MSAMPLES ? 1000000U : 1) *
+                    (this.mainWnd.configStore.logging.SplitSizeUnit == Logging.SPLIT_SIZE_UNIT_GSAMPLES ? 1000000000U : 1)
                     );
                 this.writeVcdFile.SetScope("my_scope");
                 this.writeVcdFile.SetRange(
