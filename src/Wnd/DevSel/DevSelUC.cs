@@ -183,7 +183,7 @@ namespace LogStormStudio.Wnd.DevSel
 
                 // Serial numbers are packed as 11 ASCII bytes per device, so device 2 starts at
                 // offset 22.
-                serNumStr = ASCIIEncoding.ASCII.GetString(SerNum, i * 11, 11);
+                serNumStr = ASCIIEncoding.ASCII.GetString(SerNum, i * (int)Registry.SERNUM_LENGTH, (int)Registry.SERNUM_LENGTH);
 
                 inUse = InUse[i];
 
