@@ -51,21 +51,21 @@ namespace LogStormStudio.Wnd.Main
 
             for (int i = 0; i < count; ++i)
             {
-                var control = panel.Children[i] as LayoutPanelControl;
-                var control2 = panel.Children[i] as LayoutAnchorablePaneControl;
-                var control3 = panel.Children[i] as LayoutDocumentPaneControl;
+                var panelControl = panel.Children[i] as LayoutPanelControl;
+                var anchorablePaneControl = panel.Children[i] as LayoutAnchorablePaneControl;
+                var documentPaneControl = panel.Children[i] as LayoutDocumentPaneControl;
 
-                if (control != null)
+                if (panelControl != null)
                 {
-                    FindAllDecoderDocks(ref lcList, control);
+                    FindAllDecoderDocks(ref lcList, panelControl);
                 }
-                else if (control2 != null)
+                else if (anchorablePaneControl != null)
                 {
-                    FindAllDecoderDocks(ref lcList, control2);
+                    FindAllDecoderDocks(ref lcList, anchorablePaneControl);
                 }
-                else if (control3 != null)
+                else if (documentPaneControl != null)
                 {
-                    FindAllDecoderDocks(ref lcList, control3);
+                    FindAllDecoderDocks(ref lcList, documentPaneControl);
                 }
             }
         }
