@@ -347,8 +347,8 @@ namespace LogStormStudio.Wnd.DevSel
 
             if (baseType.Name == "Window")
             {
-                Window j = (Window)this.Parent;
-                j.Close();
+                Window window = (Window)this.Parent;
+                window.Close();
             }
         }
 

@@ -72,10 +72,10 @@ namespace LogStormStudio.Wnd.GTKWave
         /// </summary>
         private void FindGroupNames(ref List<string> groupList)
         {
-            GridView gridView1 = this.groupUC.filteredSamplesListView.View as GridView;
-            for(int i = 1; i < gridView1.Columns.Count; i++)
+            GridView gridView = this.groupUC.filteredSamplesListView.View as GridView;
+            for(int i = 1; i < gridView.Columns.Count; i++)
             {
-                groupList.Add(gridView1.Columns[i].Header.ToString());
+                groupList.Add(gridView.Columns[i].Header.ToString());
             }
         }
 

@@ -35,7 +35,7 @@ namespace LogStormStudio.Wnd.I2C
         public IList<I2CTransfer> FetchRange(int startIndex, int count)
         {
             I2CTransfer item = null;
-            List<I2CTransfer> l = new List<I2CTransfer>();
+            List<I2CTransfer> list = new List<I2CTransfer>();
             // The requested range is clipped to the line count, so a request past the end returns
             // fewer items, or an empty list.
             for(int i = startIndex; i < startIndex + count; i++)
@@ -46,10 +46,10 @@ namespace LogStormStudio.Wnd.I2C
 
                 item = new I2CTransfer();
                 i2CFileCache.GetLine(i, out item);
-                l.Add(item);
+                list.Add(item);
             }
 
-            return l;
+            return list;
         }
     }
 }

@@ -117,14 +117,14 @@ namespace LogStormStudio.Wnd.I2C
 
         private int Decode(string runDir)
         {
-            int rSt = 0;
+            int result = 0;
             I2CProgressWnd wnd = new I2CProgressWnd();
             wnd.Go(definedDecoder, projectName, "", runDir, statusInfo);
             // Blocks the UI thread until the progress window reports it is no longer busy, polling
             // every 10 ms.
             while (wnd.IsBusy()) { System.Threading.Thread.Sleep(10); }
-            if (wnd.IsCancelled()) rSt = -1;
-            return rSt;
+            if (wnd.IsCancelled()) result = -1;
+            return result;
         }
 
 

@@ -72,10 +72,10 @@ namespace LogStormStudio.Wnd.Main
             bool answerSaveProj = false;
             bool? result = true;
             MainWnd mw = (MainWnd)System.Windows.Application.Current.MainWindow;
-            Registry d = mw.registry;
+            Registry registry = mw.registry;
 
             //save project check
-            if (d.ProjectFileName != "" && d.ProjectModified == true)
+            if (registry.ProjectFileName != "" && registry.ProjectModified == true)
             {
                 MessageBoxResult answerSaveQuestion =
                     MessageBox.Show("Project has been modified, save first?", "Save project ?",

@@ -233,12 +233,12 @@ namespace LogStormStudio.Wnd.SPI
 			spiDisplayControl = new SpiDisplayControl(ref SpiTransfersListView, ref spiFileCache);
 			//
 			// make relationship between listview and data display
-			Binding databind1 = new Binding();
+			Binding binding = new Binding();
 			// Both views follow the selected transfer through their DataContext.
-			databind1.Source = this.SpiTransfersListView.listView;
-			databind1.Path = new PropertyPath("SelectedItem");
-			SpiTransfersListView.SetBinding(ListView.DataContextProperty, databind1);
-			SpiDataView.SetBinding(ListView.DataContextProperty, databind1);
+			binding.Source = this.SpiTransfersListView.listView;
+			binding.Path = new PropertyPath("SelectedItem");
+			SpiTransfersListView.SetBinding(ListView.DataContextProperty, binding);
+			SpiDataView.SetBinding(ListView.DataContextProperty, binding);
 
 			invalidating = false;
 		}
