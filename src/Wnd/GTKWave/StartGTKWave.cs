@@ -33,7 +33,7 @@ namespace LogStormStudio.Wnd.GTKWave {
 
             gtkWave.EnableRaisingEvents = true;
             // Exited is raised only because EnableRaisingEvents is set just before.
-            gtkWave.Exited += new System.EventHandler(myProcess_Exited);
+            gtkWave.Exited += new System.EventHandler(gtkWave_Exited);
 
             try {
                 gtkWave.Start();
@@ -93,7 +93,7 @@ namespace LogStormStudio.Wnd.GTKWave {
             return str;
         }
 
-        private void myProcess_Exited(object sender, EventArgs e) {
+        private void gtkWave_Exited(object sender, EventArgs e) {
 
           // Event processing
             if (gtkWave.ExitCode == 1) {
