@@ -71,9 +71,7 @@ namespace LogStormStudio.Wnd.GTKWave {
 
         private string MakeFileName() {
 
-            string str = mw.configStore.execDir + @"\GTKWave\bin\gtkwave.exe";
-
-            return str;
+            return mw.configStore.execDir + @"\GTKWave\bin\gtkwave.exe";
         }
 
         private string MakeArguments(string fileName) {
