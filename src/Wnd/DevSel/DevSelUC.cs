@@ -329,12 +329,9 @@ namespace LogStormStudio.Wnd.DevSel
 
         private int DisconnectWnd()
         {
-            int ret = 0;
-
             DevConnectWnd devConnect = new DevConnectWnd(false);
             devConnect.Owner = (Window)this.Parent;
-            ret = devConnect.ShowWindow();
-            return ret;
+            return devConnect.ShowWindow();
         }
 
         /// <summary>

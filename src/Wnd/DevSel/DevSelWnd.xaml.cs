@@ -20,7 +20,6 @@ namespace LogStormStudio.Wnd.DevSel
         /// </summary>
         public int ShowWindow()
         {
-            int ret = 0;
             // The device cannot change during a capture, so the dialog is not shown and -1 is
             // returned.
             if ( mw.registry.Running )
@@ -29,8 +28,7 @@ namespace LogStormStudio.Wnd.DevSel
                 return -1;
             }
             ShowDialog();
-            ret = (devSelUC.Connected ? 0 : -1);
-            return ret;
+            return (devSelUC.Connected ? 0 : -1);
         }
 
         /// <summary>

@@ -195,14 +195,10 @@ namespace LogStormStudio.Wnd.Main
 		/// </summary>
 		public int SelDev()
 		{
-			int retVal = 0;
-		
 			DevSelWnd DevWnd = new DevSelWnd();
 			SetPosition(DevWnd);
 
-			retVal = DevWnd.ShowWindow();
-
-			return retVal;
+			return DevWnd.ShowWindow();
 		}
 
 		/// <summary>
